@@ -1,0 +1,47 @@
+namespace ObroVel
+{
+    using System.CodeDom.Compiler;
+    using System.ComponentModel;
+    using System.Xml.Serialization;
+
+    [GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    public class ObroVelSettings : TelvoTix.Platform.Settings
+    {
+        private string nameField;
+        private bool enableOptimizationField;
+
+        public ObroVelSettings()
+        {
+            this.nameField = "ObroVel";
+            this.enableOptimizationField = true;
+        }
+        [XmlAttribute]
+        [DefaultValueAttribute(true)]
+        public bool EnableOptimization
+        {
+            get
+            {
+                return this.enableOptimizationField;
+            }
+            set
+            {
+                this.enableOptimizationField = value;
+            }
+        }
+        [XmlAttribute]
+        [DefaultValueAttribute("ObroVel")]
+        public string Name
+        {
+            get
+            {
+                return this.nameField;
+            }
+            set
+            {
+                this.nameField = value;
+            }
+        }
+    }
+
+}

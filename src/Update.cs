@@ -1,0 +1,6 @@
+using TelvoTix;
+
+/// <summary>
+/// Called with the array of updated ladder programs.
+/// </summary>
+public delegate void LadderUpdateAction(LadderProgram[] updatedLadder);
