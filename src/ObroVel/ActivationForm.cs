@@ -13,6 +13,7 @@ namespace ObroVel
     public partial class ActivationForm : Form
     {
         private IPAddress adapterIP;
+        private byte deviceID;
         private IPAddress deviceIP;
 
         private Dictionary<string, ActivatedFeature> fwFeatures = new Dictionary<string, ActivatedFeature>() { { "Arm Enable",      ActivatedFeature.Arm_Enable },
@@ -23,11 +24,12 @@ namespace ObroVel
 
         private Dictionary<string, ActivatedFeature> features = new Dictionary<string, ActivatedFeature>();
 
-        public ActivationForm(IPAddress adapterIP, IPAddress deviceIP)
+        public ActivationForm(IPAddress adapterIP, byte deviceID, IPAddress deviceIP)
         {
             this.InitializeComponent();
 
 	    this.adapterIP = adapterIP;
+	    this.deviceID = deviceID;
 	    this.deviceIP = deviceIP;
 
             this.deviceIPControl.IPAddress = deviceIP;
@@ -59,9 +61,7 @@ namespace ObroVel
                 int.TryParse(featuresCombobox.Text, out activationCode);
             }
 
-            // The device address is passed as its legacy numeric form, which is why warning 618 is
-            // disabled.
-            if (Device.ActivateFeature(adapterIP, (uint)deviceIP.Address, activationCode, activationKeyTextbox.Text.Trim()))
+            if (Device.ActivateFeature(adapterIP, deviceID, activationCode, activationKeyTextbox.Text.Trim()))
             {
                 IDE.NotifyUser(NotifyType.INFO_MISC, "Activation Success");
 

@@ -9,7 +9,7 @@ namespace ObroVel
         /// Returns the first index in x where y starts, or -1. Enumerable.Range throws if y is
         /// longer than x.
         /// </summary>
-        public static int StartingIndex<T>(this byte[] x, byte[] y)
+        public static int StartingIndex(this byte[] x, byte[] y)
         {
             var candidates = Enumerable.Range(0, x.Length - y.Length + 1);
 

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Net.NetworkInformation;
 using TelvoTix;
+using VallaRio;
 
 namespace ObroVel
 {
@@ -334,6 +335,20 @@ namespace ObroVel
         public const UInt32 SET_FIRMWARE_CFG = 0x90E9;
 
         public const UInt32 CLEAR_EXCEPTION_DATA = 0x90EF;
+
+        /// <summary>
+        /// The commands Device sends, by the names it uses for them.
+        /// </summary>
+        public enum MSGTYPE : uint
+        {
+            FWUPG_LADDER_RUN = LDR_PROG_RUN,
+            FWUPG_LADDER_STOP = LDR_PROG_STOP,
+            GET_HARDWARE_INFO = FWUPG_IPFW_INFO,
+            FWUPG_DEVICE_CONFIG = OBROVEL_GET_CONFIG,
+            FWUPG_SET_DEVICE_CONFIG = OBROVEL_SET_CONFIG,
+            FWUPG_ACTIVATE_FEATURE = UNLOCK_FEATURE,
+            FWUPG_RUNTIME_CLEAR = CLEAR_EXCEPTION_DATA,
+        }
         public const UInt32 NETWORK_TEST = 0x9117;
         public const UInt32 NETWORK_TEST_REPORT = 0x9119;
 
@@ -375,7 +390,7 @@ namespace ObroVel
         /// </summary>
         private static IPAddress GetSubnetMask(IPAddress adapterIP)
         {
-            foreach (NetworkInterface netInterface in NetworkInterface.GetAllNetworkInterfaces())
+            foreach (System.Net.NetworkInformation.NetworkInterface netInterface in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
                 foreach (UnicastIPAddressInformation addrInfo in netInterface.GetIPProperties().UnicastAddresses)
                 {
@@ -1152,7 +1167,7 @@ namespace ObroVel
                     uint localIP = System.BitConverter.ToUInt32(IPAddress.Parse(device.AdapterIP.ToString()).GetAddressBytes(), 0);
                     uint remoteIP = System.BitConverter.ToUInt32(IPAddress.Parse(device.DeviceIP.ToString()).GetAddressBytes(), 0);
                     currentDownloadCount++;
-                    var xmlDevice = project.GetDevice(device.IP);
+                    var xmlDevice = project.GetDevice(device.ID);
 
                     if (xmlDevice != null)
                     {
@@ -1418,7 +1433,7 @@ namespace ObroVel
                     Dictionary<string, HashSet<NetworkDevice>> list = new Dictionary<string, HashSet<NetworkDevice>>();
                     foreach (var device in pair.Value)
                     {
-                        var xmlDevice = project.GetDevice(device.IP);
+                        var xmlDevice = project.GetDevice(device.ID);
 
                         if ((xmlDevice != null) && !string.IsNullOrEmpty(xmlDevice.LadderProgramFileName))
                         {
@@ -1473,10 +1488,10 @@ namespace ObroVel
                             // The compiler's hardware parameters are shared state: recompile
                             // whenever the device's model or revision differs from the last
                             // compile.
-                            if (cp.HardwareParameters.LadderProgramModel != device.HWInfo.LadderProgramModel
-                                || cp.HardwareParameters.HardwareRevision != device.HWInfo.HardwareRevision)
+                            if (cp.HardwareParameters.LadderProgramModel != device.HardwareInfo.LadderProgramModel
+                                || cp.HardwareParameters.HardwareRevision != device.HardwareInfo.HardwareRevision)
                             {
-                                cp.HardwareParameters = device.HWInfo;
+                                cp.HardwareParameters = device.HardwareInfo;
                                 Compiler.Instance.Compile(
                                     ladderProgram.Project.LadderLibrary.Programs[0],
                                     ladderProgram.Project);

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
-using ObroVel.Legacy;
-using TelvoTix;
+using ObroVel;
+using VallaRio;
 
-namespace ObroVel
+namespace TelvoTix
 {
-	internal abstract class FileManager
+	internal abstract partial class FileManager
 	{
 		// =================================== EXTENSIONS
 

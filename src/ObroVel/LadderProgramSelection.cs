@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
+using TelvoTix;
+using VallaRio;
 
 namespace ObroVel
 {

@@ -7,8 +7,8 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using DeployPro;
 using TelvoTix;
+using VallaRio;
 
 namespace ObroVel
 {
@@ -79,7 +79,7 @@ namespace ObroVel
 			{ Device.FirmwareFile.OUT, FileType.OUT },
 			{ Device.FirmwareFile.CW, FileType.CW },
 			{ Device.FirmwareFile.CB, FileType.CB },
-			{ Device.FirmwareFile.EXCEPTION, FileType.ERR }
+			{ Device.FirmwareFile.EXCEPTION, FileType.EXCEPTION }
 		};
 		
 		public static  Dictionary<FileType, Device.FirmwareFile> firmwareFileTypes = new Dictionary<FileType, Device.FirmwareFile>
@@ -221,6 +221,13 @@ namespace ObroVel
 						info.ramProgramSize = devInfo.ladderSpec[4];
 					}
 				}
+				return info;
+			}
+			public static HWInfo Create(uint hardwareRevision, float firmwareVersion) {
+				HWInfo info = new HWInfo();
+				info.hardwareRevision = (ushort)hardwareRevision;
+				info.firmwareVersion = firmwareVersion;
+				s3gGetLadderSpecs(LDRv02_MODEL, ref info);
 				return info;
 			}
 			public bool RunMode {
@@ -394,7 +401,7 @@ namespace ObroVel
 			config = new Config();
 			uint adapterNetworkIP = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
 			NetworkDevice device;
-			if (!Comms.networkDevices.TryGetValue(deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
 				return S3G_ERROR_DOWNLOAD;
 			int errorCode = s3gGetDeviceConfig(adapterIP, device.DeviceIP, ref config);
 			if (displayErrors && errorCode != 0)
@@ -403,7 +410,7 @@ namespace ObroVel
 		}
 		public static bool SetConfiguration (IPAddress adapterIP, uint deviceIP, Config config) {
 			NetworkDevice device;
-			if (!Comms.networkDevices.TryGetValue(deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
 			{
 				string msg = string.Format("Could not configure ObroVel Device.\n\nError:{0:x}", 43770);
 				IDE.NotifyUser(NotifyType.ERROR_MISC, msg);
@@ -429,7 +436,7 @@ namespace ObroVel
 		/// <param name="activationKey">S3G token.</param>
 		public static bool ActivateFeature (IPAddress adapterIP, uint deviceIP, int feature, string activationKey) {
 			NetworkDevice device;
-			Comms.networkDevices.TryGetValue(deviceIP, out device);
+			_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device);
 			if (device == null) {
 				IDE.NotifyUser(NotifyType.ERROR_CONNECTION_FAILED, default(Exception));
 				return false;
@@ -518,6 +525,9 @@ namespace ObroVel
 				s3gDisconnect();
 			}
 			return errorCode;
+		}
+		public static int s3gConnect (uint networkAdapter, uint deviceIP, UInt32 devicePollRate, ref HWInfo deviceSpecs) {
+			return s3gConnect(new IPAddress(networkAdapter), new IPAddress(deviceIP), devicePollRate, ref deviceSpecs);
 		}
 		public static int s3gDisconnect()
 		{
@@ -633,6 +643,10 @@ namespace ObroVel
 				Comms.SendMessage(socket, request, new IPEndPoint(deviceIP, 21630));
 			}
 			return S3G_ERROR_NONE;
+		}
+
+		public static int s3gSetLadderRun (uint adapterIP, uint deviceIP, bool run) {
+			return s3gSetLadderRun(new IPAddress(adapterIP), new IPAddress(deviceIP), run);
 		}
 
 		public static int s3gSetMonitorLadder(bool monitor) {
@@ -778,6 +792,15 @@ namespace ObroVel
 			return S3G_ERROR_NONE;
 		}
 		
+		public static int s3gGetDeviceConfig(uint adapterIP, uint deviceIP, ref Config deviceConfig)
+		{
+			return s3gGetDeviceConfig(new IPAddress(adapterIP), new IPAddress(deviceIP), ref deviceConfig);
+		}
+
+		public static int s3gSetDeviceConfig (uint networkAdapter, uint deviceIP, Config deviceConfig) {
+			return s3gSetDeviceConfig(new IPAddress(networkAdapter), new IPAddress(deviceIP), deviceConfig);
+		}
+
 		public static int s3gSetDeviceConfig (IPAddress networkAdapter, IPAddress deviceIP, Config deviceConfig) {
 			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, 21630)) {
 				byte deviceIpAddr = (byte)((deviceConfig.NetworkIP >> 24) & 0xFF);

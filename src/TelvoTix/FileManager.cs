@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using VallaRio;
 
 namespace TelvoTix
 {
@@ -10,14 +11,14 @@ namespace TelvoTix
   /// Reads and writes XML project files and converts the older line-based ladder text format into
   /// the XML program model.
   /// </summary>
-  internal abstract class FileManager
+  internal abstract partial class FileManager
   {
     internal const bool ENCRYPT_FILES = false;
     public const string LdrE_FileSignature = "NetX Ladder File V2.0";
     public const string SUPER_LOGIC_EXT = ".prg";
     public const string LADDER_EXT = "ldr";
 
-    public static string ProjectFilter
+    public static string LadderFilter
     {
       get
       {

@@ -3,6 +3,7 @@ namespace TelvoTix {
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using VallaRio;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
     [System.SerializableAttribute()]

@@ -1,10 +1,10 @@
-namespace VallaRio
+namespace TelvoTix
 {
     using System.Diagnostics;
     using System.Xml.Serialization;
     using System;
     using ObroVel;
-    using TelvoTix;
+    using VallaRio;
 
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]

@@ -793,7 +793,7 @@ namespace VallaRio
             using (OpenFileDialog openProject = new OpenFileDialog())
             {
                 openProject.Multiselect = true;
-                openProject.Filter = TelvoTix.FileManager.ProjectFilter;
+                openProject.Filter = TelvoTix.FileManager.LadderFilter;
                 if (openProject.ShowDialog() == DialogResult.OK)
                     files = openProject.FileNames;
                 openProject.Dispose();

@@ -308,15 +308,15 @@ namespace VallaRio
         /// </summary>
         /// <param name="programName">Program being overwritten.</param>
         /// <param name="newLadder">New Ladder Program</param>
-        public bool OverwriteLadderProgram(ProjectConfiguration project, string programName, LadderProgram newLadder) {
+        public bool OverwriteLadderProgram(string programName, LadderProgram newLadder) {
             for (int i = 0; i < this.ladderLibraryField.Length; i++) {
                 if (String.Compare(programName, this.ladderLibraryField[i].ProgramName, true) == 0) {
 
-                    Compiler.Instance.Compile(newLadder.Project.LadderLibrary.Programs[0], newLadder.Project);
+                    ObroVel.Compiler.Instance.Compile(newLadder.Project.LadderLibrary.Programs[0], newLadder.Project);
                     newLadder.Project = newLadder.Project;
                     this.ladderLibraryField[i] = newLadder;
                     
-                    foreach (var device in project.DeviceList) {
+                    foreach (var device in this.deviceListField) {
                         if (String.Compare(device.LadderProgramFileName, programName) == 0) {
                             device.LadderProgramFileName = newLadder.ProgramName;
 

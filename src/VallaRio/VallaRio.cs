@@ -217,7 +217,7 @@ namespace VallaRio
         private System.Net.IPAddress deviceIP;
         /// <summary> The IP of the network adapter that the device is connected to. </summary>
         private System.Net.IPAddress adapterIP;
-        private ObroVel.Device.HardwareInfo hardwareInfo;
+        private ObroVel.Device.HWInfo hardwareInfo;
         private float FW;
         private float bootloaderVersion;
         private int ladderChecksum;
@@ -247,7 +247,7 @@ namespace VallaRio
             set { this.adapterIP = value; }
         }
 
-        public ObroVel.Device.HardwareInfo HardwareInfo
+        public ObroVel.Device.HWInfo HardwareInfo
         {
             get { return this.hardwareInfo; } 
         }
@@ -337,7 +337,7 @@ namespace VallaRio
             FW = (deviceInfoMessage.dwArg3 >> 8 & 0xFF) + (deviceInfoMessage.dwArg3 & 0xFF) / (float)100;
             // The upper 16 bits of dwArg2 carry the hardware revision. The firmware value is
             // decoded from dwArg3 the same way as FW.
-            this.hardwareInfo = ObroVel.Device.HardwareInfo.Create(deviceInfoMessage.dwArg2 >> 16 & 0xFFFF, (deviceInfoMessage.dwArg3 >> 8 & 0xFF) + (deviceInfoMessage.dwArg3 & 0xFF) / (float)100);
+            this.hardwareInfo = ObroVel.Device.HWInfo.Create(deviceInfoMessage.dwArg2 >> 16 & 0xFFFF, (deviceInfoMessage.dwArg3 >> 8 & 0xFF) + (deviceInfoMessage.dwArg3 & 0xFF) / (float)100);
             this.statusBits = deviceInfoMessage.bArg[1];
             this.programMode = deviceInfoMessage.bArg[0] == 0;
 
@@ -363,6 +363,13 @@ namespace VallaRio
             if((HardwareRevision == 0x5732) || (HardwareRevision == 0x5733) || (HardwareRevision == 0x5734))
                 if(FirmwareVersion < 8.11f)
                     this.restrictedLadderDownload = true;
+        }
+
+        public NetworkDevice(System.Net.IPAddress adapterIP, System.Net.IPAddress deviceIP, ObroVel.Comms.msgDeviceInfo deviceInfo)
+            : this(adapterIP, deviceIP.GetAddressBytes()[3], new _3GComms.msgGeneric { MsgSign = deviceInfo.generic.MsgSign, MsgType = deviceInfo.generic.MsgType, dwArg1 = deviceInfo.generic.dwArg1,
+                dwArg2 = deviceInfo.generic.dwArg2, dwArg3 = deviceInfo.generic.dwArg3, dwArg4 = deviceInfo.generic.dwArg4, bArg = deviceInfo.generic.bArg })
+        {
+            this.deviceIP = deviceIP;
         }
 
         public override string ToString()

@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 
 using TelvoTix;
+using static ObroVel.ArrayExtensions;
 
 namespace VallaRio
 {
@@ -176,7 +177,7 @@ namespace VallaRio
         /// Sends out a request to all available ObroVel devices on all available network adapters to announce themselves.<br></br>
         /// All response messages from ObroVel devices will be processed and saved into networkDevices.
         /// </summary>
-        public static void ScanNetworkDevices(int timePeriod)
+        public static void ScanNetworkDevices(int timePeriod = 2000)
         {
             // This returns at once if another device action is in progress; see actionProgress.
             if (actionProgress != 0) { return; }
@@ -268,7 +269,7 @@ namespace VallaRio
         /// Sends out a request to a single ObroVel device on a specific network adapter to announce itself.<br></br>
         /// All response messages from ObroVel devices will be processed and saved into networkDevices.
         /// </summary>
-        public static bool QueryRemote3GDeviceInfo(IPAddress netIP, IPAddress deviceIP, int timePeriod)
+        public static bool QueryRemote3GDeviceInfo(IPAddress netIP, IPAddress deviceIP, int timePeriod = 2000)
         {
             byte[] rxBytes = new byte[500];
             EndPoint devAddr = new IPEndPoint(0, 0);
@@ -892,7 +893,7 @@ namespace VallaRio
             LadderProgram ladderProject = null;
             Action fileDownloadAction = () =>
             {
-                ObroVel.Device.HardwareInfo hardwareInfo = new ObroVel.Device.HardwareInfo();
+                ObroVel.Device.HWInfo hardwareInfo = new ObroVel.Device.HWInfo();
                 uint adapterIP = BitConverter.ToUInt32(IPAddress.Parse(networkDevice.AdapterIP.ToString()).GetAddressBytes(), 0);
                 uint deviceIP = BitConverter.ToUInt32(IPAddress.Parse(networkDevice.DeviceIP.ToString()).GetAddressBytes(), 0);
                 errorCode = ObroVel.Device.s3gConnect(adapterIP, deviceIP, 100, ref hardwareInfo);
@@ -973,7 +974,7 @@ namespace VallaRio
             bool fileTransferring = true;
             Action fileDownloadAction = () =>
             {
-                ObroVel.Device.HardwareInfo hardwareInfo = new ObroVel.Device.HardwareInfo();
+                ObroVel.Device.HWInfo hardwareInfo = new ObroVel.Device.HWInfo();
                 uint adapterIP = BitConverter.ToUInt32(IPAddress.Parse(networkDevice.AdapterIP.ToString()).GetAddressBytes(), 0);
                 uint deviceIP = BitConverter.ToUInt32(IPAddress.Parse(networkDevice.DeviceIP.ToString()).GetAddressBytes(), 0);
                 errorCode = ObroVel.Device.s3gConnect(adapterIP, deviceIP, 100, ref hardwareInfo);
@@ -1160,7 +1161,7 @@ namespace VallaRio
                                 currentDownloadCount++;
                                 continue;
                             }
-                            ObroVel.Device.HardwareInfo hardwareInfo = new ObroVel.Device.HardwareInfo();
+                            ObroVel.Device.HWInfo hardwareInfo = new ObroVel.Device.HWInfo();
                             uint adapterIP = BitConverter.ToUInt32(IPAddress.Parse(device.AdapterIP.ToString()).GetAddressBytes(), 0);
                             uint deviceIP = BitConverter.ToUInt32(IPAddress.Parse(device.DeviceIP.ToString()).GetAddressBytes(), 0);
                             int err = ObroVel.Device.s3gConnect(adapterIP, deviceIP, 100, ref hardwareInfo);
