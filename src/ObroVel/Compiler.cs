@@ -2589,6 +2589,7 @@ namespace ObroVel
             catch (Exception exc)
             {
                 ladderProgram.debugMessages.Add(new TelvoTix.DebugLocator(TelvoTix.CompileMsg.ERROR, exc.Message, null, ladderProgram));
+                returnCode = -1;
             }
 
             //Once the binary output is confirmed, get the binary output and the XML Output
