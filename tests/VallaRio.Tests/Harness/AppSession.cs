@@ -97,7 +97,7 @@ namespace VallaRio.Tests
             Call(handler, EventArgs.Empty);
         }
 
-        public void Call(string handler, EventArgs args)
+        public void Call(string handler, EventArgs args, object sender = null)
         {
             var method = typeof(MainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             Assert.NotNull(method);
@@ -105,7 +105,7 @@ namespace VallaRio.Tests
             {
                 try
                 {
-                    method.Invoke(this.Form, new object[] { this.Form, args });
+                    method.Invoke(this.Form, new object[] { sender ?? this.Form, args });
                 }
                 catch (TargetInvocationException ex)
                 {

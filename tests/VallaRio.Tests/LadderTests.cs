@@ -1,0 +1,232 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using ObroVel;
+using TelvoTix;
+using Xunit;
+
+namespace VallaRio.Tests
+{
+    public class LadderTests
+    {
+        private static string[] ImportLog(AppSession app) => app.Get(() => app.Field<ImportWindow>("importWindow").logMessages.Select(m => m.ToString()).ToArray());
+
+        [Fact]
+        public void ImportedProgramsAreCompiledAndListedWithChecksumAndSize()
+        {
+            var folder = TestFiles.NewFolder();
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"), TestFiles.Copy("Conveyor.ldr", folder, "Sorter.ldr"));
+
+                var conveyor = Project.Active.GetLadderProgram("Conveyor");
+                var program = conveyor.Project.LadderLibrary.Programs[0];
+                Assert.True(program.compiled);
+                Assert.NotEqual(0, program.Checksum);
+                Assert.True(program.downloadSize > 0);
+                Assert.Equal(new[] { "Conveyor", program.Checksum.ToString("X"), program.downloadSize.ToString() }, app.Rows("lvProgramList")[0]);
+                Assert.Equal("Sorter", app.Rows("lvProgramList")[1][0]);
+                // The tag StartButton stands for IN:1 in the compiled program.
+                Assert.Contains("StartButton", conveyor.Code);
+            }
+        }
+
+        [Fact]
+        public void ImportRefusesFilesThatAreNotOneLadderProgram()
+        {
+            var folder = TestFiles.NewFolder();
+            var broken = Path.Combine(folder, "Broken.ldr");
+            File.WriteAllText(broken, "not a ladder program");
+            var twoPrograms = Path.Combine(folder, "Two.ldr");
+            var xml = File.ReadAllText(TestFiles.Data("Conveyor.ldr"));
+            var program = xml.Substring(xml.IndexOf("    <Program"), xml.IndexOf("  </LadderLibrary>") - xml.IndexOf("    <Program"));
+            File.WriteAllText(twoPrograms, xml.Replace("  </LadderLibrary>", program + "  </LadderLibrary>"));
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(broken);
+                Assert.True(app.Saw("Could not open selected file."));
+
+                app.Import(twoPrograms);
+                Assert.True(app.Saw("The project must have one ladder program"));
+                Assert.Empty(Project.Active.LadderLibrary);
+            }
+        }
+
+        [Fact]
+        public void ADuplicateNameIsRenamedWithAWarning()
+        {
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+
+                Assert.True(app.Saw("Duplicate Names detected for \"Conveyor\""));
+                Assert.Equal(new[] { "Conveyor", "Conveyor(1)" }, app.Rows("lvProgramList").Select(row => row[0]));
+            }
+        }
+
+        [Fact]
+        public void AProgramThatDoesNotCompileIsLeftOutAndItsErrorsAreLogged()
+        {
+            var folder = TestFiles.NewFolder();
+            var path = Path.Combine(folder, "BadInput.ldr");
+            File.WriteAllText(path, File.ReadAllText(TestFiles.Data("Conveyor.ldr")).Replace("SRC=\"IN:2\"", "SRC=\"IN:99\""));
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(path);
+
+                Assert.Empty(Project.Active.LadderLibrary);
+                Assert.Contains("COMPILE FAILED", ImportLog(app));
+                Assert.Contains(ImportLog(app), message => message.Contains("'IN:99' ObroVel Digital Inputs can only be numbered 1 - 72"));
+                Assert.True(app.Get(() => app.Field<ImportWindow>("importWindow").Visible));
+            }
+        }
+
+        [Fact]
+        public void AToolChainFailureLeavesTheProgramUncompiled()
+        {
+            var folder = TestFiles.NewFolder();
+            var programSource = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SuperLogicPro", "FlexIO", "program.c");
+            var failingShell = Path.Combine(folder, "cmd");
+            File.WriteAllText(failingShell, "#!/bin/sh\nrm -f '" + programSource + "'\nexec '" + TestFiles.Stub("cmd") + "' \"$@\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + failingShell).WaitForExit();
+            var shell = Environment.GetEnvironmentVariable("ComSpec");
+            try
+            {
+                Environment.SetEnvironmentVariable("ComSpec", failingShell);
+                using (var app = new AppSession())
+                {
+                    app.NewProject();
+                    app.Import(TestFiles.Data("Conveyor.ldr"));
+
+                    Assert.Empty(Project.Active.LadderLibrary);
+                    Assert.Contains("COMPILE FAILED", ImportLog(app));
+                    Assert.Contains(ImportLog(app), message => message.StartsWith("pic32-gcc.exe: error:"));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ComSpec", shell);
+            }
+        }
+
+        [Fact]
+        public void ExportedProgramsImportAgainUnchanged()
+        {
+            var folder = TestFiles.NewFolder();
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                var checksum = Project.Active.GetLadderProgram("Conveyor").Checksum;
+
+                app.Answer(Dialog.With<LadderProgramList>(list =>
+                {
+                    Dialog.Control<CheckedListBox>(list, "ListLadderPrograms").SetItemChecked(0, true);
+                    Dialog.Click(list, "Export");
+                }));
+                app.Answer(Dialog.Folder(folder));
+                app.Call("ExportLadder_Click");
+
+                Assert.True(File.Exists(Path.Combine(folder, "Conveyor.ldr")));
+                app.Call("newProject_Click");
+                app.Import(Path.Combine(folder, "Conveyor.ldr"));
+                Assert.Equal(checksum, Project.Active.GetLadderProgram("Conveyor").Checksum);
+            }
+        }
+
+        [Fact]
+        public void ProgramsAreRenamedCopiedAndRemovedFromTheList()
+        {
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                app.Do(() => Project.Active.AddDevice(new VallaRio.XMLDevice { Config = Project.Config("192.168.1.20"), LadderProgramFileName = "Conveyor" }));
+                var checksum = Project.Active.GetLadderProgram("Conveyor").Checksum;
+
+                app.Select("lvProgramList", 0);
+                app.Call("toolStripCopyProgram_Click");
+                Assert.True(app.Saw("A copy of the selected program is created with name\nCopy001 Conveyor"));
+
+                app.Select("lvProgramList", 0);
+                app.Call("lvProgramList_AfterLabelEdit", new LabelEditEventArgs(0, "Copy001 Conveyor"));
+                Assert.True(app.Saw("Program name already exists."));
+                app.Call("lvProgramList_AfterLabelEdit", new LabelEditEventArgs(0, " Infeed "));
+                Assert.Equal(new[] { "Copy001 Conveyor", "Infeed" }, app.Rows("lvProgramList").Select(row => row[0]).OrderBy(name => name));
+                Assert.Equal("Infeed", Project.Active.DeviceList.Single().LadderProgramFileName);
+
+                app.Select("lvProgramList", app.Rows("lvProgramList").ToList().FindIndex(row => row[0] == "Infeed"));
+                app.Reply(DialogResult.Yes);
+                app.Call("removeFromProjectToolStripMenuItem_Click");
+                Assert.Equal("Copy001 Conveyor", app.Rows("lvProgramList").Single()[0]);
+                Assert.Equal("", Project.Active.DeviceList.Single().LadderProgramFileName);
+            }
+        }
+
+        [Fact]
+        public void ListsSortByTheClickedColumnInTurnsAscendingAndDescending()
+        {
+            var folder = TestFiles.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "Sorter.ldr"), File.ReadAllText(TestFiles.Data("Conveyor.ldr")).Replace("OUT:1", "OUT:2"));
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"), Path.Combine(folder, "Sorter.ldr"));
+                app.Do(() => Project.Active.AddDevice(new[] { new VallaRio.XMLDevice { Config = Project.Config("192.168.1.20") }, new VallaRio.XMLDevice { Config = Project.Config("192.168.1.9") } }));
+
+                var checksums = Project.Active.LadderLibrary.Select(program => (uint)program.Checksum).OrderByDescending(value => value).Select(value => value.ToString("X"));
+                app.Call("lvProgramList_ColumnClick", new ColumnClickEventArgs(1));
+                Assert.Equal(checksums, app.Rows("lvProgramList").Select(row => row[1]));
+
+                app.Call("lvDeviceList_ColumnClick", new ColumnClickEventArgs(0));
+                Assert.Equal(new[] { "192.168.1.9", "192.168.1.20" }, app.Rows("lvDeviceList").Select(row => row[0]));
+            }
+        }
+
+        [Fact]
+        public void AProgramEditedInTheEditorIsReimportedAfterConfirmation()
+        {
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                var checksum = Project.Active.GetLadderProgram("Conveyor").Checksum;
+
+                app.Select("lvProgramList", 0);
+                app.Call("lvProgramList_DoubleClick");
+                var editedFile = Path.Combine(Path.GetTempPath(), "Conveyor.ldr");
+                var editor = app.Get(() => ((System.Collections.IList)app.Field<object>("watchFiles")).Cast<object>().Select(watch => (System.Diagnostics.Process)Dialog.Private(watch, "process")).Single());
+                try
+                {
+                    Assert.False(editor.HasExited);
+
+                    app.Call("lvProgramList_DoubleClick");
+                    Assert.True(app.Saw("ERROR: Ladder program is already open in another editor"));
+                    var rename = new LabelEditEventArgs(0, "Renamed");
+                    app.Call("lvProgramList_BeforeLabelEdit", rename, app.Field<ListView>("lvProgramList"));
+                    Assert.True(rename.CancelEdit);
+
+                    Thread.Sleep(1100);
+                    File.WriteAllText(editedFile, File.ReadAllText(editedFile).Replace("OUT:1", "OUT:3"));
+                    app.Reply(DialogResult.Yes);
+                    app.WaitFor(() => Project.Active.GetLadderProgram("Conveyor").Checksum != checksum, "the edited program");
+
+                    Assert.True(app.Saw("Conveyor program is changed. Update Project?"));
+                    Assert.Contains("OUT:3", Project.Active.GetLadderProgram("Conveyor").Code);
+                    Assert.Equal(Project.Active.GetLadderProgram("Conveyor").Checksum.ToString("X"), app.Rows("lvProgramList").Single()[1]);
+                }
+                finally
+                {
+                    editor.Kill();
+                }
+            }
+        }
+    }
+}
