@@ -116,6 +116,19 @@ namespace VallaRio.Tests
         }
 
         [Fact]
+        public void ClosingTheWindowAsksToSaveAModifiedProject()
+        {
+            var app = new AppSession();
+            app.NewProject();
+            app.Do(() => FileManager.ProjectModified = true);
+
+            app.Dispose();
+
+            Assert.True(app.Saw("Project is modified, do you want to save ?"));
+            Assert.Null(Project.Active);
+        }
+
+        [Fact]
         public void AFileThatIsNotAProjectLeavesTheOpenProjectInPlace()
         {
             var folder = TestFiles.NewFolder();
