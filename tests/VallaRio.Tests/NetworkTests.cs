@@ -1,4 +1,8 @@
+using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using ObroVel;
 using Xunit;
 
 namespace VallaRio.Tests
@@ -15,6 +19,73 @@ namespace VallaRio.Tests
 
                 Assert.Equal(new[] { "5 : 0\nv8.11", "9 : 0\nv8.11" }, app.Icons().Select(icon => icon.Text));
                 Assert.Equal(new[] { 0, 6 }, app.Icons().Select(icon => icon.ImageIndex));
+            }
+        }
+
+        [Fact]
+        public void ScanColoursProjectDevicesByMismatchAndWarnsAboutMissingOnes()
+        {
+            using (new Devices("5:5733:8.11", "6:5733:8.11", "7:5733:8.11", "8:5733:8.11", "9:8732:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                var remoteIO = Project.Config("127.0.0.9");
+                remoteIO.RemoteIO = true;
+                Assert.Equal(0, Device.s3gSetDeviceConfig(IPAddress.Parse(Network.Adapter), IPAddress.Parse("127.0.0.9"), remoteIO));
+                app.AddToProject(5, 6, 7, 8, 9);
+                app.Do(() =>
+                {
+                    // A remote IO device runs no program: its zero checksum is no mismatch.
+                    Project.Active.GetDevice(9).LadderProgramFileName = "Conveyor";
+                    Project.Active.GetDevice(6).Config.ZoneCount = 3;
+                    Project.Active.GetDevice(7).LadderProgramFileName = "Conveyor";
+                    Project.Active.GetDevice(8).Config.ZoneCount = 3;
+                    Project.Active.GetDevice(8).LadderProgramFileName = "Conveyor";
+                    Project.Active.AddDevice(new XMLDevice { Config = Project.Config("127.0.0.20") });
+                });
+
+                app.Scan();
+
+                Assert.Equal(new[] { Color.Lime, Color.Magenta, Color.Orange, Color.Gray, Color.Lime }, app.Icons().Select(icon => icon.BackColor));
+                Assert.True(app.Saw("Device Mismatch: Device(s): 20, were not found on the network."));
+            }
+        }
+
+        [Fact]
+        public void AddToProjectTakesTheDeviceConfigurationAndRefusesItTwice()
+        {
+            using (new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.AddToProject(5);
+
+                Assert.Equal(new[] { "127.0.0.5", "NOT ASSIGNED", "0", "NO" }, app.Rows("lvDeviceList").Single());
+                Assert.Equal("255.0.0.0", new IPAddress(Project.Active.GetDevice(5).Config.NetworkMask).ToString());
+
+                app.Call("addToProjectToolStripMenuItem_Click");
+                Assert.True(app.Saw("ERROR: Device: 5 is already on project"));
+                Assert.Single(Project.Active.DeviceList);
+            }
+        }
+
+        [Fact]
+        public void UploadConfigurationCopiesTheDeviceConfigurationIntoTheProject()
+        {
+            using (new Devices("5:5733:8.11", "9:8732:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.AddToProject(5);
+                app.Do(() => Project.Active.GetDevice(5).Config.ZoneCount = 3);
+
+                app.SelectDevices(5, 9);
+                app.Call("uploadCardConfigurationToolStripMenuItem_Click");
+
+                Assert.Equal(0, Project.Active.GetDevice(5).Config.ZoneCount);
+                Assert.True(app.Saw("Upload Error: Device: 9 not found in the project"));
+                Assert.True(app.Saw("Configuration Upload Complete"));
             }
         }
     }

@@ -46,6 +46,14 @@ namespace VallaRio.Tests
             });
         }
 
+        /// <summary>Scans, then adds the devices with these IDs to the open project from the device context menu.</summary>
+        public static void AddToProject(this AppSession app, params byte[] ids)
+        {
+            app.Scan();
+            app.SelectDevices(ids);
+            app.Call("addToProjectToolStripMenuItem_Click");
+        }
+
         public static Dictionary<byte, NetworkDevice> Found => _3GComms.networkDevices;
     }
 }
