@@ -23,6 +23,26 @@ namespace VallaRio.Tests
         }
 
         [Fact]
+        public void ScanReadsTheModeAndFeatureFlagsTheBadgesAreDrawnFrom()
+        {
+            using (new Devices("5:5733:8.11:ext,run", "6:5733:8.10", "7:5733:8.11:boot", "9:8732:8.11"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+
+                // A 573x below firmware 8.11 is drawn faded (restricted ladder download).
+                Assert.Equal(new[] { false, true, false, false }, app.Icons().Select(icon => icon.Group != null));
+
+                Assert.True(Network.Found[5].ActivationExtendedLookup);
+                Assert.False(Network.Found[5].ProgramMode || Network.Found[5].BootloaderMode || Network.Found[5].RemoteIO);
+                Assert.True(Network.Found[7].BootloaderMode);
+                Assert.Equal("7 : 0\nBL 2.03", app.Icon(7).Text);
+                Assert.True(Network.Found[9].ProgramMode);
+                Assert.False(Network.Found[9].BootloaderMode || Network.Found[9].ActivationExtendedLookup);
+            }
+        }
+
+        [Fact]
         public void ScanColoursProjectDevicesByMismatchAndWarnsAboutMissingOnes()
         {
             using (new Devices("5:5733:8.11", "6:5733:8.11", "7:5733:8.11", "8:5733:8.11", "9:8732:8.11"))
