@@ -1988,11 +1988,11 @@ namespace VallaRio
 
         private void btnRemoteConnect_Click(object sender, EventArgs e)
         {
-            _3GComms.remoteIPConnection = true;
             using (ObroVel.NetworkIPAdder IPForm = new ObroVel.NetworkIPAdder())
             {
                 if (IPForm.ShowDialog() == DialogResult.OK)
                 {
+                    _3GComms.remoteIPConnection = true;
                     _3GComms.remote3GIPAddr = IPForm.devIPAddr;
                     _3GComms.remote3GAdapter = IPForm.netIPAddr;
                     // The remote adapter gets its tab and list view only once. Later connects on

@@ -73,6 +73,47 @@ namespace VallaRio.Tests
         }
 
         [Fact]
+        public void RemoteConnectShowsTheOneDeviceAskedFor()
+        {
+            using (new Devices("5:5733:8.11", "9:8732:8.11"))
+            using (var app = new AppSession())
+            {
+                app.RemoteConnect("127.0.0.5");
+
+                Assert.Equal(new[] { "5 : 0\nv8.11\n127.0.0.5" }, app.Icons().Select(icon => icon.Text));
+                Assert.Equal(Color.Yellow, app.Icon(5).BackColor);
+            }
+        }
+
+        [Fact]
+        public void RemoteConnectToADeviceThatDoesNotAnswerSaysNoneWasFound()
+        {
+            using (new Devices("5:5733:8.11:mute"))
+            using (var app = new AppSession())
+            {
+                app.RemoteConnect("127.0.0.5");
+
+                Assert.Empty(app.Icons());
+                Assert.True(app.Saw("No remote devices found with ip: 127.0.0.5 on network: 127.0.0.1"));
+            }
+        }
+
+        [Fact]
+        public void CancelledRemoteConnectLeavesTheLocalNetwork()
+        {
+            using (new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+                app.Call("btnRemoteConnect_Click");
+
+                app.SelectDevices(5);
+                app.Call("programModeToolStripMenuItem_Click");
+                Assert.Equal(new[] { "5 : 0\nv8.11" }, app.Icons().Select(icon => icon.Text));
+            }
+        }
+
+        [Fact]
         public void AddToProjectTakesTheDeviceConfigurationAndRefusesItTwice()
         {
             using (new Devices("5:5733:8.11"))

@@ -54,6 +54,18 @@ namespace VallaRio.Tests
             app.Call("addToProjectToolStripMenuItem_Click");
         }
 
+        /// <summary>Remote Connect to the device at deviceIP through the loopback adapter.</summary>
+        public static void RemoteConnect(this AppSession app, string deviceIP)
+        {
+            app.Answer(Dialog.With<ObroVel.NetworkIPAdder>(form =>
+            {
+                Dialog.Control<ComboBox>(form, "adapterCombobox").SelectedItem = System.Net.IPAddress.Parse(Adapter);
+                Dialog.Control<TextBox>(form, "deviceIPTextbox").Text = deviceIP;
+                Dialog.Click(form, "Connect");
+            }));
+            app.Call("btnRemoteConnect_Click");
+        }
+
         public static Dictionary<byte, NetworkDevice> Found => _3GComms.networkDevices;
     }
 }
