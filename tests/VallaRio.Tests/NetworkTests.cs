@@ -114,6 +114,36 @@ namespace VallaRio.Tests
         }
 
         [Fact]
+        public void AnalyzeCountsOfflineNewAndMismatchedDevices()
+        {
+            using (new Devices("5:5733:8.11", "6:5733:8.11", "7:5733:8.11", "9:8732:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                app.AddToProject(5, 6, 7);
+                app.Do(() =>
+                {
+                    foreach (var device in Project.Active.DeviceList)
+                        device.Config.ZoneCount = 3;
+                    Project.Active.GetDevice(6).LadderProgramFileName = "Conveyor";
+                    Project.Active.GetDevice(7).LadderProgramFileName = "Conveyor";
+                    Project.Active.AddDevice(new XMLDevice { Config = Project.Config("127.0.0.20") });
+                });
+
+                string[] counts = null;
+                app.Answer(Dialog.With<AnalyzeDevices>(form =>
+                {
+                    counts = new[] { "numOfflineDevices", "numDeviceNotInProj", "numDevMisProg", "numDevMisConf" }.Select(box => Dialog.Control<TextBox>(form, box).Text).ToArray();
+                    form.Close();
+                }));
+                app.Call("OnAnalyzeDevicesButtonClicked");
+
+                Assert.Equal(new[] { "1", "1", "2", "3" }, counts);
+            }
+        }
+
+        [Fact]
         public void AddToProjectTakesTheDeviceConfigurationAndRefusesItTwice()
         {
             using (new Devices("5:5733:8.11"))
@@ -147,6 +177,73 @@ namespace VallaRio.Tests
                 Assert.Equal(0, Project.Active.GetDevice(5).Config.ZoneCount);
                 Assert.True(app.Saw("Upload Error: Device: 9 not found in the project"));
                 Assert.True(app.Saw("Configuration Upload Complete"));
+            }
+        }
+
+        [Fact]
+        public void JobsReportADeviceThatStopsAnswering()
+        {
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                using (new Devices("5:5733:8.11", "6:5733:8.11"))
+                    app.AddToProject(5);
+                using (new Devices("5:5733:8.11:mute", "6:5733:8.11:mute"))
+                {
+                    app.SelectDevices(6);
+                    app.Call("addToProjectToolStripMenuItem_Click");
+                    app.SelectDevices(5);
+                    app.Call("uploadCardConfigurationToolStripMenuItem_Click");
+                    app.Reply(DialogResult.Yes);
+                    app.Call("factoryResetToolStripMenuItem_Click");
+                    app.Reply(DialogResult.Yes).Reply(DialogResult.No);
+                    app.Call("setRemoteIO_ONToolStripMenuItem_Click");
+                }
+
+                Assert.True(app.Saw("No or bad reply from device(s): 6, "));
+                Assert.True(app.Saw("Failed to retrieve device configuration.\n\nDeviceIP: 127.0.0.5\nNetwork Adapter: 127.0.0.1\nError Code: 2710"));
+                Assert.False(app.Saw("Configuration Upload Complete"));
+                Assert.True(app.Saw("Device(s) 5,  failed to reset."));
+                Assert.True(app.Saw("Download failed on device(s): 5, "));
+            }
+        }
+
+        [Fact]
+        public void DownloadConfigurationWritesTheProjectCopyToTheDevicesFound()
+        {
+            using (new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.AddToProject(5);
+                app.Do(() =>
+                {
+                    Project.Active.GetDevice(5).Config.ZoneCount = 3;
+                    Project.Active.AddDevice(new XMLDevice { Config = Project.Config("127.0.0.20") });
+                });
+
+                app.Select("lvDeviceList", 0, 1);
+                app.Call("downloadConfigurationToolStripMenuItem1_Click");
+
+                Assert.True(app.Saw("Download Success"));
+                Assert.Equal(Color.Lime, app.Icon(5).BackColor);
+            }
+        }
+
+        [Fact]
+        public void DownloadConfigToMismatchDevicesWritesTheProjectConfigurations()
+        {
+            using (new Devices("5:5733:8.11", "6:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.AddToProject(5, 6);
+                app.Do(() => Project.Active.GetDevice(5).Config.ZoneCount = 3);
+
+                app.Call("btnSyncConfigDownload_Click");
+
+                Assert.True(app.Saw("Download Success"));
+                Assert.Equal(new[] { Color.Lime, Color.Lime }, app.Icons().Select(icon => icon.BackColor));
             }
         }
     }
