@@ -246,5 +246,110 @@ namespace VallaRio.Tests
                 Assert.Equal(new[] { Color.Lime, Color.Lime }, app.Icons().Select(icon => icon.BackColor));
             }
         }
+
+        [Fact]
+        public void OperationModeShowsOnTheNextScan()
+        {
+            using (new Devices("5:5733:8.11", "9:8732:8.11:run"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+
+                app.SelectDevices(5);
+                app.Call("runModeToolStripMenuItem_Click");
+                Assert.False(Network.Found[5].ProgramMode);
+
+                app.SelectDevices(5);
+                app.Call("programModeToolStripMenuItem_Click");
+                Assert.True(Network.Found[5].ProgramMode);
+
+                app.SelectDevices(5);
+                app.Call("OnSetBootloaderModeClick");
+                Assert.True(Network.Found[5].BootloaderMode);
+                Assert.False(Network.Found[9].ProgramMode || Network.Found[9].BootloaderMode);
+            }
+        }
+
+        [Fact]
+        public void RemoteIOIsSetOnTheDevicesAndOnlyOnRequestInTheProject()
+        {
+            using (new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.AddToProject(5);
+
+                app.SelectDevices(5);
+                app.Reply(DialogResult.Yes).Reply(DialogResult.Yes);
+                app.Call("setRemoteIO_ONToolStripMenuItem_Click");
+                // The program stops for remote IO and runs again once it is off.
+                Assert.True(Network.Found[5].RemoteIO && Network.Found[5].ProgramMode);
+                Assert.True(Project.Active.GetDevice(5).Config.RemoteIO);
+
+                app.SelectDevices(5);
+                app.Reply(DialogResult.Yes).Reply(DialogResult.No);
+                app.Call("setRemoteIO_OFFToolStripMenuItem_Click");
+                Assert.False(Network.Found[5].RemoteIO || Network.Found[5].ProgramMode);
+                Assert.True(Project.Active.GetDevice(5).Config.RemoteIO);
+            }
+        }
+
+        [Fact]
+        public void FactoryResetStopsTheDevice()
+        {
+            using (new Devices("5:5733:8.11:run"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+                app.SelectDevices(5);
+                app.Reply(DialogResult.Yes);
+                app.Call("factoryResetToolStripMenuItem_Click");
+
+                Assert.True(app.Saw("Factory Reset Success"));
+                app.Scan();
+                Assert.True(Network.Found[5].ProgramMode);
+            }
+        }
+
+        [Fact]
+        public void AutoConfigureMovesTheDevicesOntoTheAdapterNetwork()
+        {
+            using (new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+                Assert.Equal(0, Device.s3gSetDeviceConfig(IPAddress.Parse(Network.Adapter), IPAddress.Parse("127.0.0.5"), Project.Config("192.168.1.5")));
+
+                app.SelectDevices();
+                app.Reply(DialogResult.Yes);
+                app.Call("OnAutoConfigureNetworkClicked");
+
+                Device.Config config;
+                Assert.Equal(0, Device.GetConfiguration(IPAddress.Parse(Network.Adapter), 5, out config));
+                Assert.Equal("127.0.0.5", new IPAddress(config.NetworkIP).ToString());
+            }
+        }
+
+        [Fact]
+        public void EditAndDownloadConfigurationWritesTheEditAndReboots()
+        {
+            using (var devices = new Devices("5:5733:8.11"))
+            using (var app = new AppSession())
+            {
+                app.Scan();
+                app.SelectDevices(5);
+                app.Answer(Dialog.With<DeviceConfigEditor>(editor =>
+                {
+                    Dialog.Control<NumericUpDown>(editor, "zoneCount").Value = 3;
+                    Dialog.Click(editor, "OK");
+                }));
+                app.Call("Edit_DownloadConfigurationToolStripMenuItem_Click");
+
+                Assert.True(devices.Handled("reboot"));
+                Device.Config config;
+                Assert.Equal(0, Device.GetConfiguration(IPAddress.Parse(Network.Adapter), 5, out config));
+                Assert.Equal(3, config.ZoneCount);
+            }
+        }
     }
 }
