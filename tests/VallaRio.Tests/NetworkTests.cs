@@ -351,5 +351,41 @@ namespace VallaRio.Tests
                 Assert.Equal(3, config.ZoneCount);
             }
         }
+
+        [Fact]
+        public void CreateFromNetworkUploadsEachDeviceProgramOnce()
+        {
+            using (new Devices("5:5733:8.11", "6:5733:8.11", "7:5733:8.11:noarm"))
+            using (var app = new AppSession())
+            {
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
+                app.AddToProject(5, 6, 7);
+                app.Do(() =>
+                {
+                    foreach (var device in Project.Active.DeviceList)
+                        device.LadderProgramFileName = "Conveyor";
+                });
+                // Device 7 lacks Arm Enable and refuses the download (NACK 200).
+                string[] log = null;
+                app.Answer(Dialog.With<LogWindow>(window =>
+                {
+                    log = Dialog.Control<ListView>(window, "logListView").Items.Cast<ListViewItem>().Select(item => item.SubItems[1].Text).ToArray();
+                    window.Close();
+                }));
+                app.SelectDevices(5, 6, 7);
+                app.Call("downloadLadderCodeToolStripMenuItem_Click");
+                Assert.Equal(new[] { "Device[7] download failed. Error code: 200" }, log);
+                var checksum = Network.Found[5].LadderChecksum;
+                Assert.NotEqual(0, checksum);
+                Assert.Equal("5 : " + checksum.ToString("X") + "\nv8.11", app.Icon(5).Text);
+
+                app.Reply(DialogResult.No);
+                app.Call("OnSnapshotProjectClick");
+
+                Assert.Equal(new[] { "Conveyor", "Conveyor", null }, new byte[] { 5, 6, 7 }.Select(id => Project.Active.GetDevice(id).LadderProgramFileName));
+                Assert.Equal(checksum, Project.Active.LadderLibrary.Single().Checksum);
+            }
+        }
     }
 }
