@@ -46,6 +46,26 @@ namespace VallaRio.Tests
             });
         }
 
+        /// <summary>Scans, then adds the devices with these IDs to the open project from the device context menu.</summary>
+        public static void AddToProject(this AppSession app, params byte[] ids)
+        {
+            app.Scan();
+            app.SelectDevices(ids);
+            app.Call("addToProjectToolStripMenuItem_Click");
+        }
+
+        /// <summary>Remote Connect to the device at deviceIP through the loopback adapter.</summary>
+        public static void RemoteConnect(this AppSession app, string deviceIP)
+        {
+            app.Answer(Dialog.With<ObroVel.NetworkIPAdder>(form =>
+            {
+                Dialog.Control<ComboBox>(form, "adapterCombobox").SelectedItem = System.Net.IPAddress.Parse(Adapter);
+                Dialog.Control<TextBox>(form, "deviceIPTextbox").Text = deviceIP;
+                Dialog.Click(form, "Connect");
+            }));
+            app.Call("btnRemoteConnect_Click");
+        }
+
         public static Dictionary<byte, NetworkDevice> Found => _3GComms.networkDevices;
     }
 }
