@@ -77,14 +77,10 @@ namespace VallaRio
         }
 
         /// <summary>
-        /// Returns XMLDevice for the specified IP address.
+        /// Returns XMLDevice for the specified device ID (the last octet of its IP address).
         /// </summary>
-        public XMLDevice GetDevice(uint deviceIP) {
-            if (projectDevices.ContainsKey(deviceIP)) {
-                return projectDevices[deviceIP];
-            }
-        
-            return null;
+        public XMLDevice GetDevice(uint deviceID) {
+            return projectDevices.Values.FirstOrDefault(device => device.Config.DeviceID == deviceID);
         }
 
         /// <summary>
