@@ -37,7 +37,10 @@ namespace VallaRio.Tests
                 app.Do(() => window.Close());
                 Assert.Empty(MainForm.propertiesList);
                 app.Call("devicePropertiesToolStripMenuItem_Click");
-                Assert.NotSame(window, app.Get(() => MainForm.propertiesList.Single()));
+                var reopened = app.Get(() => MainForm.propertiesList.Single());
+                Assert.NotSame(window, reopened);
+                // The list is static: leave it empty for the tests that follow.
+                app.Do(() => reopened.Close());
             }
         }
 
