@@ -91,28 +91,15 @@ namespace VallaRio.Tests
         [Fact]
         public void AToolChainFailureLeavesTheProgramUncompiled()
         {
-            var folder = TestFiles.NewFolder();
-            var programSource = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SuperLogicPro", "FlexIO", "program.c");
-            var failingShell = Path.Combine(folder, "cmd");
-            File.WriteAllText(failingShell, "#!/bin/sh\nrm -f '" + programSource + "'\nexec '" + TestFiles.Stub("cmd") + "' \"$@\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + failingShell).WaitForExit();
-            var shell = Environment.GetEnvironmentVariable("ComSpec");
-            try
+            using (new FailingToolChain())
+            using (var app = new AppSession())
             {
-                Environment.SetEnvironmentVariable("ComSpec", failingShell);
-                using (var app = new AppSession())
-                {
-                    app.NewProject();
-                    app.Import(TestFiles.Data("Conveyor.ldr"));
+                app.NewProject();
+                app.Import(TestFiles.Data("Conveyor.ldr"));
 
-                    Assert.Empty(Project.Active.LadderLibrary);
-                    Assert.Contains("COMPILE FAILED", ImportLog(app));
-                    Assert.Contains(ImportLog(app), message => message.StartsWith("pic32-gcc.exe: error:"));
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("ComSpec", shell);
+                Assert.Empty(Project.Active.LadderLibrary);
+                Assert.Contains("COMPILE FAILED", ImportLog(app));
+                Assert.Contains(ImportLog(app), message => message.StartsWith("pic32-gcc.exe: error:"));
             }
         }
 

@@ -75,12 +75,6 @@ namespace VallaRio.Tests
         [Fact]
         public void RestrictedUnresolvedAndUncompilableDevicesEachGetTheirLogLine()
         {
-            var folder = TestFiles.NewFolder();
-            var programSource = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SuperLogicPro", "FlexIO", "program.c");
-            var failingShell = Path.Combine(folder, "cmd");
-            File.WriteAllText(failingShell, "#!/bin/sh\nrm -f '" + programSource + "'\nexec '" + TestFiles.Stub("cmd") + "' \"$@\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + failingShell).WaitForExit();
-            var shell = Environment.GetEnvironmentVariable("ComSpec");
             using (var devices = new Devices("6:5733:8.10", "7:8732:8.11", "8:5733:8.11"))
             using (var app = new AppSession())
             {
@@ -88,15 +82,8 @@ namespace VallaRio.Tests
                 app.Do(() => Project.Active.GetDevice(7).LadderProgramFileName = "Missing");
                 string[] log = null;
                 app.Answer(ReadLog(lines => log = lines));
-                try
-                {
-                    Environment.SetEnvironmentVariable("ComSpec", failingShell);
+                using (new FailingToolChain())
                     app.Call("downloadLadderCodeToolStripMenuItem_Click");
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("ComSpec", shell);
-                }
 
                 Assert.Equal(new[]
                 {
