@@ -145,8 +145,6 @@ namespace VallaRio.Tests
             }
             foreach (var form in forms)
             {
-                if (Environment.GetEnvironmentVariable("VALLARIO_TEST_TRACE") == "2")
-                    Console.Error.WriteLine("open: " + form.GetType().Name + " modal=" + form.Modal + " visible=" + form.Visible + " handle=" + form.IsHandleCreated);
                 if (!form.Modal || !form.Visible || form is ObroVel.ProgressDialog || !form.IsHandleCreated)
                     continue;
                 lock (this.handled)

@@ -25,20 +25,6 @@ namespace VallaRio.Tests
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
-        public static void SetPrivate(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, Instance);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         public static bool IsMessageBox(Form form) => form.GetType().Name == "MessageBoxForm";
 
         public static string Describe(Form form)

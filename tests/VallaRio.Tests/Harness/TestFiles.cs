@@ -12,8 +12,6 @@ namespace VallaRio.Tests
 
         public static string Data(string name) => Path.Combine(Repository, "tests", "VallaRio.Tests", "Data", name);
 
-        public static string Stub(string name) => Path.Combine(Repository, "stubs", name);
-
         public static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "vallario-tests", Guid.NewGuid().ToString("N"));
