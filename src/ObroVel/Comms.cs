@@ -855,6 +855,7 @@ namespace ObroVel
                     if (errCode < 0)
                     {
                         actionProgress = -1;
+                        pSocket.Dispose();
                         return;
                     }
                 }
@@ -928,12 +929,12 @@ namespace ObroVel
 
                 //Fw Upg Data End
                 float fwReading;
-                float.TryParse(firmwareVersion, out fwReading);
+                float.TryParse(firmwareVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fwReading);
 
                 cmdMessage.MsgSign = OBROVEL_MSG_SIGN;
                 cmdMessage.MsgType = (uint)(Comms.FWUPG_DATA_END | (broadcastProgram ? Comms.DELAYED_RESPONSE_MSG : 0));
                 // Version "1.23" becomes (1<<8)|23 = 0x117. An unparsable version sends 0.
-                cmdMessage.ErrorCode = (UInt32)(((int)fwReading << 8) | (int)(fwReading * 100) % 100);
+                cmdMessage.ErrorCode = (UInt32)(((int)fwReading << 8) | (int)Math.Round(fwReading * 100) % 100);
                 TxMsgBytes = Comms.StructureToByteArray(cmdMessage);
                 pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
 
@@ -956,7 +957,7 @@ namespace ObroVel
                             retryCount = 100;
                             for (int i = 0; i < dev.Count; i++)
                             {
-                                if (dev[i].DeviceIP.Address == deviceIP)
+                                if (dev[i].DeviceIP.Address == (uint)deviceIP)
                                 {
                                     dev.RemoveAt(i);
                                     break;
@@ -2060,6 +2061,7 @@ namespace ObroVel
             {
                 Console.WriteLine("Winsock error: " + e.ToString());
 
+                pSocket.Dispose();
                 return null;
             }
 

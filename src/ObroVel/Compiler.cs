@@ -180,7 +180,7 @@ namespace ObroVel
 
                         foreach (string item in group.Items)
                         {
-                            compiledCode += "\n\t\"" + item + "\",";
+                            compiledCode += "\n\t\"" + item.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",";
                         }
 
                         compiledCode += "\n\tNULL";
@@ -771,7 +771,7 @@ namespace ObroVel
                 //add the rung comment
                 if (string.IsNullOrEmpty(rung.Comment) == false)
                 {
-                    compiledCode += "\t//" + rung.Comment + "\n";
+                    compiledCode += "\t//" + rung.Comment.Replace("\n", "\n\t//") + "\n";
                 }
 
                 compiledCode += compiledLadder.ladderProgram.IsSubroutine == true ? "\t*gpSubRungNumber = " + rung.RungNumber + ";\n" : "\t*gpRungNumber = " + rung.RungNumber + ";\n";
@@ -785,7 +785,7 @@ namespace ObroVel
                     }
                     rungStateCounter++;
 
-                    compiledCode += "\tlastRungState = (lastRungStates & (1 << " + rungStateCounter + "));\n";
+                    compiledCode += "\tlastRungState = ((lastRungStates & (1LL << " + rungStateCounter + ")) != 0);\n";
                 }
 
                 if (rung.OneShot == true)
@@ -805,7 +805,7 @@ namespace ObroVel
 
                 if (saveLastRungState == true)
                 {
-                    compiledCode += "\tlastRungStates = (rungState) ? (lastRungStates | (1 << " + rungStateCounter + ")) : (lastRungStates & ~(1 << " + rungStateCounter + "));\n\n";
+                    compiledCode += "\tlastRungStates = (rungState) ? (lastRungStates | (1LL << " + rungStateCounter + ")) : (lastRungStates & ~(1LL << " + rungStateCounter + "));\n\n";
                 }
                 else
                 {
@@ -1343,6 +1343,10 @@ namespace ObroVel
                         {
                             compiledCode += "ResetContact(ftCNT, " + destRef.Index + ");";
                         }
+                        else
+                        {
+                            return TelvoTix.Compiler.ERROR(contactData.Destination, "Text Files cannot be reset");
+                        }
                         #endregion
                         break;
 
@@ -1487,7 +1491,7 @@ namespace ObroVel
                             {
                                 case MathUnOp.Random:
                                     {
-                                        compiledCode = "rand()";
+                                        compiledCode = "if(rungState)\n\t\t" + destRef.ToWriteString("rand()") + ";";
                                     }
                                     return code;
                                 case MathUnOp.Negative:
@@ -1712,7 +1716,7 @@ namespace ObroVel
                         return TelvoTix.Compiler.ERROR(address, "Text Format must have a value");
                     }
 
-                    if(formatString[0][0] == '!')
+                    if(formatString[0] != "" && formatString[0][0] == '!')
                     {
                         return formatString[0];
                     }
@@ -1842,11 +1846,11 @@ namespace ObroVel
                         {
                             return TelvoTix.Compiler.ERROR(address, "ObroVel Digital Inputs can only be numbered 1 - " + compilerInfo.MAX_INP_COUNT);
                         }
+                        reference = new Device.Input(fileIndex);
                         if (IsReadReference(reference) == false)
                         {
                             return TelvoTix.Compiler.ERROR(address, "ObroVel Digital Inputs are read only");
                         }
-                        reference = new Device.Input(fileIndex);
                         break;
                     case FileType.OUT:
                         if (fileIndex >= compilerInfo.MAX_OUT_COUNT)
@@ -1939,7 +1943,7 @@ namespace ObroVel
                         reference = new Counter(fileIndex, fileAttribute);
                         break;
                     default:
-                        return "'" + address + "' Address could not be interpreted";
+                        return TelvoTix.Compiler.ERROR(address, "Address could not be interpreted");
                 }
                 reference.MonitorTarget = new MonitorTarget(obrovelFileType, fileIndex, fileAttribute);
                 return "";
@@ -2631,6 +2635,8 @@ namespace ObroVel
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
+                    ladderProgram.debugMessages.Add(new TelvoTix.DebugLocator(TelvoTix.CompileMsg.ERROR, e.Message, null, ladderProgram));
+                    returnCode = -1;
                 }
             }
 
@@ -2771,6 +2777,7 @@ namespace ObroVel
             {
                 if (buildProcess != null)
                 {
+                    buildProcess.StandardOutput.ReadToEnd();
                     buildProcess.WaitForExit();
                     processResult = buildProcess.ExitCode;
                     buildProcess.Dispose();

@@ -521,6 +521,7 @@ namespace ObroVel
                 return DeviceEchoFailure;
             }
 
+            fileTransferProgress = -1;
             System.Threading.Thread.Sleep(10);
             return 0;
         }
@@ -575,6 +576,7 @@ namespace ObroVel
                 Thread.Sleep(100);
             }
 
+            fileTransferProgress = -1;
             // Success only when every word was checked; otherwise the negative response is
             // returned.
             return (i == bufferSize && deviceResponse >= 0) ? 0 : deviceResponse;

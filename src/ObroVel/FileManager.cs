@@ -144,7 +144,7 @@ namespace TelvoTix
 
 			// Lower-cased so ".D3GX" and ".d3gx" both match.
 			string extension = Path.GetExtension(fullPath).ToLower();
-			extension = extension.Remove(0, 1);
+			extension = extension.TrimStart('.');
 
 			if(extension == PROJECT_EXTENSION)
 			{
@@ -165,6 +165,7 @@ namespace TelvoTix
 				{
 					loadedProject = null;
 					IDE.NotifyUser(NotifyType.ERROR_MISC, e);
+					OnProjectLoadEnd?.Invoke(false);
 					return false;
 				}
 			}
@@ -187,6 +188,8 @@ namespace TelvoTix
 
 			// ---- LOAD SUCCESS
 
+			// A just-opened project starts unmodified.
+			projectModified = false;
 			activeProjectPath = fullPath;
 			activeProject = loadedProject;
 
@@ -306,10 +309,6 @@ namespace TelvoTix
 					prog.Project = project0;
 				}
 			}
-
-			// Validation clears the modified flag, so a new or just-opened project starts
-			// unmodified.
-			projectModified = false;
 		}
 
 		private static ProjectConfiguration ImportLegacyProject(string fullPath)

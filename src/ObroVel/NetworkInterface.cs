@@ -101,6 +101,7 @@ namespace ObroVel
             catch (System.Net.Sockets.SocketException soctEx)
             {
                Console.WriteLine(soctEx);
+               continue;
             }
 
             ldrm = ByteArrayToStructure<LDRMsgENet>(data);

@@ -270,7 +270,7 @@ namespace ObroVel
 				get { return ramProgramSize; }
 			}
 			public ushort HardwareRevision { get { return hardwareRevision; } set { hardwareRevision = value; } }
-			public float BootloaderVersion { get { return (bootloaderVersion>>8)*100 + (bootloaderVersion&0xff) / (float)100; } }
+			public float BootloaderVersion { get { return (bootloaderVersion>>8) + (bootloaderVersion&0xff) / (float)100; } }
 			public float FirmwareVersion { get { return firmwareVersion; } set { firmwareVersion = value; } }
 			public int REGCount {
 				get { return registerCount; }
@@ -804,7 +804,6 @@ namespace ObroVel
 		public static int s3gSetDeviceConfig (IPAddress networkAdapter, IPAddress deviceIP, Config deviceConfig) {
 			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, 21630)) {
 				byte deviceIpAddr = (byte)((deviceConfig.NetworkIP >> 24) & 0xFF);
-				deviceIpAddr /= 100;
 				deviceConfig.NetworkIP = (uint)(((deviceConfig.NetworkIP & 0xffffff) | (deviceIpAddr << 24)) & 0xFFFFFFFF);
 				Comms.msgGenericEx response = new Comms.msgGenericEx();
 				response.MsgSign = 0xAA4321BB;

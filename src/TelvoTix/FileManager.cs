@@ -317,8 +317,9 @@ namespace TelvoTix
       programData = new XMLLadderProgram();
       programData.Description = FileManager.SuperLogicRead(ladderCode, ref lineCount);
       var xmlRungList = new List<XMLRung>();
-      // SuperLogicRead sets lineCount to -1 at an empty line, ending the loop.
-      while(lineCount > 0)
+      // SuperLogicRead sets lineCount to -1 at an empty line, ending the loop, as does the end
+      // of the text.
+      while(lineCount > 0 && lineCount < ladderCode.Length)
       {
         int out0;
         if(!int.TryParse(FileManager.SuperLogicRead(ladderCode, ref lineCount), out out0))

@@ -95,19 +95,19 @@ namespace TelvoTix {
         }
 
         public void AddRung(XMLRung rung) {
-            List<XMLRung> list = Rungs.ToList();
+            List<XMLRung> list = (Rungs ?? new XMLRung[0]).ToList();
             list.Add(rung);
             Rungs = list.ToArray();
         }
 
         public void InsertRung(int index, XMLRung rung) {
-            List<XMLRung> list = Rungs.ToList();
+            List<XMLRung> list = (Rungs ?? new XMLRung[0]).ToList();
             list.Insert(index, rung);
             Rungs = list.ToArray();
         }
 
         public void RemoveRung(XMLRung rung) {
-            if (!rungsField.Contains(rung))
+            if (rungsField == null || !rungsField.Contains(rung))
                 return;
             List<XMLRung> list = Rungs.ToList();
             list.Remove(rung);
@@ -302,7 +302,7 @@ namespace TelvoTix {
             XMLLadderProgram copy = (XMLLadderProgram)this.MemberwiseClone();
 
             var listcopy = new List<XMLRung>();
-            foreach (XMLRung obj in rungsField)
+            foreach (XMLRung obj in rungsField ?? new XMLRung[0])
                 listcopy.Add(obj.Copy());
 
             copy.Rungs = listcopy.ToArray();
@@ -438,7 +438,7 @@ namespace TelvoTix {
         public XMLRung Copy() {
             XMLRung copy = (XMLRung)this.MemberwiseClone();
             var listcopy = new List<XMLContact>();
-            foreach (XMLContact g in Contacts)
+            foreach (XMLContact g in Contacts ?? new XMLContact[0])
                 listcopy.Add(g.Copy());
             copy.Contacts = listcopy.ToArray();
             return copy;
@@ -1151,7 +1151,7 @@ namespace TelvoTix {
 
         public TagData this[ string tagName ] {
             get {
-                foreach (var tag in TagList)
+                foreach (var tag in TagList ?? new TagData[0])
                     if (string.Compare(tagName, tag.Name, true) == 0)
                         return tag;
                 return null;
@@ -1160,7 +1160,7 @@ namespace TelvoTix {
 
         public uint CalculateChecksum() {
             CheckSum = 0;
-            foreach (var tag in TagList) {
+            foreach (var tag in TagList ?? new TagData[0]) {
                 CheckSum += TelvoTix.Compiler.GetAsciiValue(tag.Name, true);
                 CheckSum += TelvoTix.Compiler.GetAsciiValue(tag.Value, true);
             }

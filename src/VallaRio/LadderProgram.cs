@@ -31,7 +31,7 @@ namespace TelvoTix
             }
             set {
                 project = value;
-                if (project != null && project.LadderLibrary.Programs.Length == 1) {
+                if (project != null && project.LadderLibrary.Programs != null && project.LadderLibrary.Programs.Length == 1) {
                     this.ProgramName = project.LadderLibrary.Programs[0].ProgramName;
                     this.Checksum = project.LadderLibrary.Programs[0].Checksum;
                     this.Text = new String[2];
@@ -100,6 +100,10 @@ namespace TelvoTix
             LadderProgram newProgram = new LadderProgram();
             Exception ex = null;
             var newProject = FileManager.LoadXMLText(this.Code, ref ex);
+            if (newProject == null) {
+                IDE.NotifyUser(NotifyType.ERROR_MISC, ex);
+                return null;
+            }
             newProject.Name = newProgramName;
             if(newProject.LadderLibrary.Programs != null && newProject.LadderLibrary.Programs.Length > 0) {
                 newProject.LadderLibrary.Programs[0].ProgramName = newProgramName;

@@ -506,6 +506,7 @@ namespace VallaRio
         private void OnProjectLoadStart()
         {
             Cursor.Current = Cursors.WaitCursor;
+            this.watchFiles.ForEach(watch => watch.process.Dispose());
             this.watchFiles.Clear();
         }
 
@@ -565,13 +566,15 @@ namespace VallaRio
                             dispose = false;
                             return;
                         // The project is saved and then closed. If the Save As dialog is
-                        // cancelled, the project still closes without being saved.
+                        // cancelled or the save fails, the project is kept open.
                         case DialogResult.Yes:
-                            this.SaveProject();
+                            if (!this.SaveProject())
+                                return;
                             break;
                     }
                 }
 
+                this.watchFiles.ForEach(watch => watch.process.Dispose());
                 this.watchFiles.Clear();
                 this.lvProgramList.Items.Clear();
                 this.ActiveProjectLabel.Text = "";
@@ -668,7 +671,9 @@ namespace VallaRio
 
             var startInfo = new System.Diagnostics.ProcessStartInfo(exportPath);
             var ps = System.Diagnostics.Process.Start(exportPath);
-            watchFiles.Add(new FileWatchInfo(ps));
+            // No process is returned when the file is handed to an editor that is already running.
+            if (ps != null)
+                watchFiles.Add(new FileWatchInfo(ps));
             this.timer2.Enabled = true;
         }
 
@@ -1085,6 +1090,7 @@ namespace VallaRio
                 missingLadderDevices.ToString(), 
                 misconfiguredDevices.ToString()});
             analyzeIPs.ShowDialog();
+            analyzeIPs.Dispose();
         }
 
         private void removeDeviceFromProjectToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1506,6 +1512,8 @@ namespace VallaRio
             } while (newNameCheck != null);
 
             var newProgram = program.Clone(newName);
+            if (newProgram == null)
+                return;
             FileManager.ActiveProject.AddLadderProgram(newProgram);
             FileManager.ProjectModified = true;
 
@@ -1744,7 +1752,7 @@ namespace VallaRio
             foreach (var death in programFailures)
                 message += death.ID + " ";
             message += " firmware programming error. (ERROR CODE=" + errorCode + ")\nScan the network again and re-program these error devices";
-            System.Windows.Forms.MessageBox.Show(message, "", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+            System.Windows.Forms.MessageBox.Show(message, "", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void OnAutoConfigureNetworkClicked(object sender, EventArgs e)

@@ -31,9 +31,9 @@ namespace VallaRio
 
         private string projectNotesField;
         
-        private LadderProgram[] ladderLibraryField;
+        private LadderProgram[] ladderLibraryField = new LadderProgram[0];
         
-        private XMLDevice[] deviceListField;
+        private XMLDevice[] deviceListField = new XMLDevice[0];
         
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string ProjectNotes {
@@ -181,7 +181,7 @@ namespace VallaRio
         /// Adds the new Ladder Program to the Configuration Library.
         /// </summary>
         /// <param name="ladderProgram">New Ladder Program being added</param>
-        /// <returns>Always true. A duplicate name is renamed.</returns>
+        /// <returns>False when adding failed. A duplicate name is renamed.</returns>
         public bool AddLadderProgram(LadderProgram ladderProgram) {
 
             return AddLadderProgram(new LadderProgram[] { ladderProgram});
@@ -189,7 +189,7 @@ namespace VallaRio
         /// <summary>
         /// Adds the new Ladder Programs to the Configuration Library.
         /// </summary>
-        /// <returns>Always true. Duplicate names are renamed.</returns>
+        /// <returns>False when adding failed. Duplicate names are renamed.</returns>
         public bool AddLadderProgram(LadderProgram[] projectLadders) {
             try {
                 List<LadderProgram> newProjectList = ladderLibraryField.ToList();
@@ -200,7 +200,7 @@ namespace VallaRio
 
                 for (int i = 0; i < projectLadders.Length; i++) {
 
-                    p = this.GetLadderProgram(projectLadders[i].ProgramName);
+                    p = newProjectList.Find(ladder => String.Compare(projectLadders[i].ProgramName, ladder.ProgramName, true) == 0);
                     
                     string newName = projectLadders[i].Project.Name;
                     string PName = newName;
@@ -209,7 +209,7 @@ namespace VallaRio
                         int index = 1;
                         while(p != null) {
                             string searchName = projectLadders[i].ProgramName + "(" + index + ")";
-                            p = this.GetLadderProgram(searchName);
+                            p = newProjectList.Find(ladder => String.Compare(searchName, ladder.ProgramName, true) == 0);
                             if(p == null) {
                                 PName = projectLadders[i].ProgramName + "(" + index + ")";
                                 break;
@@ -249,7 +249,7 @@ namespace VallaRio
                 }
             }
             catch {
-
+                return false;
             }
             return true;
         }
@@ -313,7 +313,7 @@ namespace VallaRio
                     this.ladderLibraryField[i] = newLadder;
                     
                     foreach (var device in this.deviceListField) {
-                        if (String.Compare(device.LadderProgramFileName, programName) == 0) {
+                        if (String.Compare(device.LadderProgramFileName, programName, true) == 0) {
                             device.LadderProgramFileName = newLadder.ProgramName;
 
                         }

@@ -172,6 +172,10 @@ namespace VallaRio {
             if (!System.Net.IPAddress.TryParse(deviceIP, out network)) {
                 return false;
             }
+
+            if (this.NetworkIP.LastIndexOf('.') < 0 || deviceIP.LastIndexOf('.') < 0) {
+                return false;
+            }
             
             string networkPart = this.NetworkIP.Substring(0, this.NetworkIP.LastIndexOf('.'));
             string devicePart = deviceIP.Substring(0, deviceIP.LastIndexOf('.'));
@@ -221,6 +225,7 @@ namespace VallaRio {
 
         public ScannerCFG() {
             this.checkSumField = 0;
+            this.scanDeviceListField = new ScannerDeviceData[0];
             this.sbpNetworkConfig = new byte[0][];
             this.networkAdapters = new uint[0];
 
@@ -292,7 +297,7 @@ namespace VallaRio {
                 CheckSum += (uint)devData.RxRPI;
                 CheckSum += (uint)devData.TxRPI;
                 CheckSum += (uint)devData.TimeoutMult;
-                foreach (byte b in System.Text.Encoding.ASCII.GetBytes(devData.NetworkIP)) {
+                foreach (byte b in System.Text.Encoding.ASCII.GetBytes(devData.NetworkIP ?? "")) {
                     CheckSum += b;
                 }
             }

@@ -10,6 +10,7 @@ namespace VallaRio
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public class XMLDevice
     {
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
         public ObroVel.Device.Config Config;
 
         private string[] textField;
@@ -17,7 +18,7 @@ namespace VallaRio
         private string ladderProgramFileNameField;
 
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        private ObroVel.Device.Config DeviceConfig
+        public ObroVel.Device.Config DeviceConfig
         {
             get
             {

@@ -225,7 +225,7 @@ namespace VallaRio
                         {
                             // handle possible exception for WSAECONNRESET
                             try { s3GSocketBundle.Item1.ReceiveFrom(RxBytes, SocketFlags.None, ref DevAddr); }
-                            catch (SocketException ex) { Console.WriteLine(ex.Message); }
+                            catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                             IPEndPoint s3GEndPoint = (IPEndPoint)DevAddr;
                             //byte or ID of the device
                             byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
@@ -239,7 +239,8 @@ namespace VallaRio
                                 if ((s3GEndPoint.Address.Address & s3GSocketBundle.Item3.Address) == (s3GSocketBundle.Item2.Address & s3GSocketBundle.Item3.Address))
                                 {
                                     NetworkDevice newDevice = new NetworkDevice(((IPEndPoint)s3GSocketBundle.Item1.LocalEndPoint).Address, devIP, tempGP);
-                                    networkDevices.Add(devIP, newDevice);
+                                    if (!networkDevices.ContainsKey(devIP))
+                                        networkDevices.Add(devIP, newDevice);
                                 }
                             }
                         }
@@ -291,7 +292,7 @@ namespace VallaRio
                 while (s3GSocket.Available > 0)
                 {
                     try { s3GSocket.ReceiveFrom(rxBytes, SocketFlags.None, ref devAddr); }
-                    catch (SocketException ex) { Console.WriteLine(ex.Message); }
+                    catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                     IPEndPoint s3GEndPoint = (IPEndPoint)devAddr;
                     //ID of the device
                     byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
@@ -433,13 +434,18 @@ namespace VallaRio
                     for (int i = 0; i < devices.Count; i++)
                     {
                         // Incompatible devices are removed from the caller's own list, so the
-                        // caller sees the reduced list afterwards. If all are removed, the start
-                        // message still goes to devices[0] below.
+                        // caller sees the reduced list afterwards. If all are removed, nothing is
+                        // programmed.
                         if (!customDeviceProfile.CompatibleHardware.Contains(devices[i].HardwareRevision))
                         {
                             devices.RemoveAt(i);
                             i--;
                         }
+                    }
+                    if (devices.Count == 0)
+                    {
+                        errorCode = ERROR_SIGN_MISMATCH;
+                        return;
                     }
 
                     //calculate checksum to be sent with the hex file
@@ -520,6 +526,7 @@ namespace VallaRio
                     if (errorResponse < 0)
                     {
                         errorCode = ERROR_FLASH_PROGRAM_FAILED_3;
+                        s3GSocket.Dispose();
                         return;
                     }
                 }
@@ -568,6 +575,7 @@ namespace VallaRio
                             errorResponse = GetResponse<msgCmd>(s3GSocket, ref errorMsg, FWUPG_DATA_CONT, 3000, out errorCode);
                             if (errorResponse < 0)
                             {
+                                 s3GSocket.Dispose();
                                  return;
                             }
                         }
@@ -588,14 +596,14 @@ namespace VallaRio
                 #region verify and setup finish firmware upgrade
                 failedDevices.Clear();
                 float versionNum;
-                float.TryParse(firmwareVersion, out versionNum);
+                float.TryParse(firmwareVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out versionNum);
                 msgCmd firmwareInfo = new msgCmd();
                 firmwareInfo.MsgSign = OBROVEL_MSG_SIGN;
                 firmwareInfo.MsgType = (FWUPG_DATA_END) | (broadcastProgram ? DELAYED_RESPONSE_MSG : 0);
                 // The version string is packed as major in the high byte and two decimal digits in
                 // the low byte. For example "2.50" parses to 2.5, giving (2 << 8) | 50 = 0x0232. A
                 // version that does not parse leaves versionNum at 0 and sends 0.
-                firmwareInfo.ErrorCode = (uint)(((int)versionNum << 8) | ((int)(versionNum * 100) % 100));
+                firmwareInfo.ErrorCode = (uint)(((int)versionNum << 8) | ((int)Math.Round(versionNum * 100) % 100));
                 s3GTxBuffer = StructureToByteArray(firmwareInfo);
                 s3GSocket.SendTo(s3GTxBuffer, s3GTxBuffer.Length, SocketFlags.None, s3GEp);
                 List<NetworkDevice> postDevEntries = new List<NetworkDevice>();
@@ -655,6 +663,7 @@ namespace VallaRio
                     errorResponse = GetResponse<msgCmd>(s3GSocket, ref errorMsg, FWUPG_DATA_END, 2000, out errorCode);
                     if (errorResponse < 0)
                     {
+                        s3GSocket.Dispose();
                         return;
                     }
                     // In unicast mode a successful reply leaves the responder ID in errorCode, so

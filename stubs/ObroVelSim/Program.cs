@@ -9,7 +9,7 @@
 //     FW  firmware version, e.g. 8.11
 //     flags: noarm (no Arm Enable: ladder download NACK 200), ext (Extended Lookup), modbus (Modbus Client),
 //            hex (hex switch on), run (start in run mode), boot (start in bootloader mode),
-//            mute (binds its addresses but never answers)
+//            mute (binds its addresses but never answers), twice (sends every answer twice)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,7 +32,7 @@ namespace ObroVelSim
                 if (dev == null)
                 {
                     Console.Error.WriteLine("bad device argument '" + a + "': " + error);
-                    Console.Error.WriteLine("usage: ObroVelSim.exe ID:HW:FW[:noarm,ext,modbus,hex,run,boot,mute] ...   e.g. 5:5733:8.11 9:8732:8.11");
+                    Console.Error.WriteLine("usage: ObroVelSim.exe ID:HW:FW[:noarm,ext,modbus,hex,run,boot,mute,twice] ...   e.g. 5:5733:8.11 9:8732:8.11");
                     return 2;
                 }
                 if (devices.Exists(d => d.Id == dev.Id)) { Console.Error.WriteLine("device ID " + dev.Id + " given twice"); return 2; }
@@ -40,7 +40,7 @@ namespace ObroVelSim
             }
             if (devices.Count == 0)
             {
-                Console.Error.WriteLine("usage: ObroVelSim.exe ID:HW:FW[:noarm,ext,modbus,hex,run,boot,mute] ...   e.g. 5:5733:8.11 9:8732:8.11");
+                Console.Error.WriteLine("usage: ObroVelSim.exe ID:HW:FW[:noarm,ext,modbus,hex,run,boot,mute,twice] ...   e.g. 5:5733:8.11 9:8732:8.11");
                 return 2;
             }
 
@@ -102,6 +102,7 @@ namespace ObroVelSim
                         case "run": dev.Running = true; break;
                         case "boot": dev.InBootloader = true; break;
                         case "mute": dev.Mute = true; break;
+                        case "twice": dev.Twice = true; break;
                         default: error = "unknown flag " + flag; return null;
                     }
             return dev;
@@ -140,6 +141,7 @@ namespace ObroVelSim
             byte[] reply;
             lock (dev) reply = handle();
             if (reply != null) socket.SendTo(reply, to);
+            if (reply != null && dev.Twice) socket.SendTo(reply, to);
         }
     }
 }

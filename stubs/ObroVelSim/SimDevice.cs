@@ -32,6 +32,7 @@ namespace ObroVelSim
         public readonly byte[] Mac;
         public byte Features = FeatArmEnable;
         public bool Mute;                        // receives everything, answers nothing
+        public bool Twice;                       // sends every answer twice
         public bool Running, InBootloader, HexSwitch, RuntimeError;
         public uint SessionId;
         byte[] config = new byte[72];            // msgGenericEx payload: iArg[8], fArg[8], bArg[8]
@@ -178,9 +179,9 @@ namespace ObroVelSim
                 case SetCfg:
                     Array.Clear(config, 0, config.Length);
                     Array.Copy(d, 8, config, 0, Math.Min(72, len - 8));
+                    what = "config set, NetworkIP " + new IPAddress(IArg(2)) + ", mode 0x" + IArg(5).ToString("X") + ", remote IO " + RemoteIO;
                     // The device's ID (the last address octet) is its own; only the network part is taken.
                     config[11] = Id;
-                    what = "config set, NetworkIP " + new IPAddress(IArg(2)) + ", mode 0x" + IArg(5).ToString("X") + ", remote IO " + RemoteIO;
                     reply = ConfigReply(SetCfg);
                     break;
                 case Run: Running = true; what = "ladder run"; reply = null; quiet = true; break;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -35,13 +36,26 @@ namespace VallaRio.Tests
         [Fact]
         public void OneDeviceIsProgrammedAndRescannedWithTheNewVersion()
         {
-            using (new Devices("5:5733:8.11"))
+            using (var devices = new Devices("5:5733:8.11"))
             using (var app = new AppSession())
             {
                 Program(app, FirmwareFile("PIC32++5733", "08.12"), 5);
 
                 Assert.True(app.Saw("Firmware Programming Success"));
                 Assert.Equal("5 : 0\nv8.12", app.Icon(5).Text);
+                Assert.True(devices.Handled("(host sent 0x80C)"));
+
+                // The version is read the same way where a comma is the decimal separator.
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Program(app, FirmwareFile("PIC32++5733", "08.13"), 5);
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = null;
+                }
+                Assert.True(devices.Handled("(host sent 0x80D)"));
             }
         }
 
@@ -61,11 +75,14 @@ namespace VallaRio.Tests
         [Fact]
         public void AFileThatIsNoFirmwareForAKnownPlatformIsRefused()
         {
-            using (var devices = new Devices("5:5733:8.11"))
+            using (var devices = new Devices("5:5733:8.11", "9:8732:8.11"))
             using (var app = new AppSession())
             {
                 Program(app, FirmwareFile("PIC32++9999", "08.12"), 5);
                 Assert.True(app.Saw("The selected firmware file is not valid for any known platform"));
+
+                Program(app, FirmwareFile("PIC32++5733", "08.12"), 9);
+                Assert.True(app.Saw("Device(s): 9  firmware programming error. (ERROR CODE=102)"));
 
                 var tooShort = Path.Combine(TestFiles.NewFolder(), "short.bin");
                 File.WriteAllBytes(tooShort, new byte[158]);

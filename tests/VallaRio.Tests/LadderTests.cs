@@ -31,6 +31,22 @@ namespace VallaRio.Tests
                 Assert.Equal("Sorter", app.Rows("lvProgramList")[1][0]);
                 // The tag StartButton stands for IN:1 in the compiled program.
                 Assert.Contains("StartButton", conveyor.Code);
+
+                // Rung comments of several lines, random values and more than 32 one-shot rungs.
+                var pulse = "      <Rungs Cnt=\"6\" Lvl=\"1\" Num=\"9\">\n        <CTC LVL=\"1\" TYP=\"0\" POS=\"1\" PA=\"1\" PB=\"1\" SRC=\"IN:3\" />\n"
+                    + string.Concat(Enumerable.Range(2, 4).Select(position => "        <CTC LVL=\"1\" TYP=\"4\" POS=\"" + position + "\" PA=\"1\" PB=\"1\" />\n"))
+                    + "        <CTC LVL=\"1\" TYP=\"2\" POS=\"6\" PA=\"1\" PB=\"1\" DST=\"OUT:2\" OP=\"5\" />\n      </Rungs>\n";
+                File.WriteAllText(Path.Combine(folder, "Pulses.ldr"), File.ReadAllText(TestFiles.Data("Conveyor.ldr"))
+                    .Replace("Num=\"1\">", "Num=\"1\" Cmt=\"Start&#xA;and stop\">")
+                    .Replace("BOP=\"1\"", "UOP=\"13\" BOP=\"1\"")
+                    .Replace("    </Program>", string.Concat(Enumerable.Repeat(pulse, 33)) + "    </Program>"));
+                app.Import(Path.Combine(folder, "Pulses.ldr"));
+
+                Assert.NotNull(Project.Active.GetLadderProgram("Pulses"));
+                var code = File.ReadAllText(WrappedToolChain.ProgramSource);
+                Assert.Contains("\t//Start\n\t//and stop\n", code);
+                Assert.Contains("SetReg(0, rand());", code);
+                Assert.Contains("(1LL << 32)", code);
             }
         }
 
@@ -76,14 +92,20 @@ namespace VallaRio.Tests
             var folder = TestFiles.NewFolder();
             var path = Path.Combine(folder, "BadInput.ldr");
             File.WriteAllText(path, File.ReadAllText(TestFiles.Data("Conveyor.ldr")).Replace("SRC=\"IN:2\"", "SRC=\"IN:99\""));
+            var toInput = Path.Combine(folder, "ToInput.ldr");
+            File.WriteAllText(toInput, File.ReadAllText(TestFiles.Data("Conveyor.ldr")).Replace("DST=\"OUT:1\"", "DST=\"IN:1\""));
+            var resetText = Path.Combine(folder, "ResetText.ldr");
+            File.WriteAllText(resetText, File.ReadAllText(TestFiles.Data("Conveyor.ldr")).Replace("TYP=\"12\" POS=\"6\" PA=\"1\" PB=\"1\" BOP=\"1\" A1=\"REG:1\" A2=\"1\" DST=\"REG:1\"", "TYP=\"9\" POS=\"6\" PA=\"1\" PB=\"1\" DST=\"BAR\""));
             using (var app = new AppSession())
             {
                 app.NewProject();
-                app.Import(path);
+                app.Import(path, toInput, resetText);
 
                 Assert.Empty(Project.Active.LadderLibrary);
                 Assert.Contains("COMPILE FAILED", ImportLog(app));
                 Assert.Contains(ImportLog(app), message => message.Contains("'IN:99' ObroVel Digital Inputs can only be numbered 1 - 72"));
+                Assert.Contains(ImportLog(app), message => message.Contains("'IN:1' ObroVel Digital Inputs are read only"));
+                Assert.Contains(ImportLog(app), message => message.Contains("'BAR' Text Files cannot be reset"));
                 Assert.True(app.Get(() => app.Field<ImportWindow>("importWindow").Visible));
             }
         }
@@ -91,15 +113,20 @@ namespace VallaRio.Tests
         [Fact]
         public void AToolChainFailureLeavesTheProgramUncompiled()
         {
-            using (new FailingToolChain())
             using (var app = new AppSession())
             {
                 app.NewProject();
-                app.Import(TestFiles.Data("Conveyor.ldr"));
+                using (WrappedToolChain.Failing())
+                    app.Import(TestFiles.Data("Conveyor.ldr"));
 
                 Assert.Empty(Project.Active.LadderLibrary);
                 Assert.Contains("COMPILE FAILED", ImportLog(app));
                 Assert.Contains(ImportLog(app), message => message.StartsWith("pic32-gcc.exe: error:"));
+
+                // A build that echoes its commands fills the pipe of its standard output.
+                using (new WrappedToolChain("yes 'echo compiling' | head -c 300000"))
+                    app.Import(TestFiles.Data("Conveyor.ldr"));
+                Assert.Single(Project.Active.LadderLibrary);
             }
         }
 
@@ -154,6 +181,17 @@ namespace VallaRio.Tests
                 app.Call("removeFromProjectToolStripMenuItem_Click");
                 Assert.Equal("Copy001 Conveyor", app.Rows("lvProgramList").Single()[0]);
                 Assert.Equal("", Project.Active.DeviceList.Single().LadderProgramFileName);
+
+                // A program whose stored code no longer loads is not copied.
+                var path = Path.Combine(TestFiles.NewFolder(), "Broken.d3gx");
+                app.Answer(Dialog.Files(path));
+                app.Call("btnSaveProject_Click");
+                File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "<Code>[^<]*</Code>", "<Code />"));
+                app.Answer(Dialog.Files(path));
+                app.Call("btnActiveProject_Click");
+                app.Select("lvProgramList", 0);
+                app.Call("toolStripCopyProgram_Click");
+                Assert.Equal("Copy001 Conveyor", app.Rows("lvProgramList").Single()[0]);
             }
         }
 

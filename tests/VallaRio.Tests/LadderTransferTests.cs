@@ -82,7 +82,7 @@ namespace VallaRio.Tests
                 app.Do(() => Project.Active.GetDevice(7).LadderProgramFileName = "Missing");
                 string[] log = null;
                 app.Answer(ReadLog(lines => log = lines));
-                using (new FailingToolChain())
+                using (WrappedToolChain.Failing())
                     app.Call("downloadLadderCodeToolStripMenuItem_Click");
 
                 Assert.Equal(new[]

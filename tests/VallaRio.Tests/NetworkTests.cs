@@ -12,7 +12,8 @@ namespace VallaRio.Tests
         [Fact]
         public void ScanShowsEachDeviceWithItsIDAndVersion()
         {
-            using (new Devices("5:5733:8.11", "9:8732:8.11"))
+            // Device 9 answers every request twice.
+            using (new Devices("5:5733:8.11", "9:8732:8.11:twice"))
             using (var app = new AppSession())
             {
                 app.Scan();
@@ -346,6 +347,7 @@ namespace VallaRio.Tests
                 app.Call("Edit_DownloadConfigurationToolStripMenuItem_Click");
 
                 Assert.True(devices.Handled("reboot"));
+                Assert.True(devices.Handled("config set, NetworkIP 127.0.0.5,"));
                 Device.Config config;
                 Assert.Equal(0, Device.GetConfiguration(IPAddress.Parse(Network.Adapter), 5, out config));
                 Assert.Equal(3, config.ZoneCount);

@@ -43,13 +43,25 @@ namespace VallaRio.Tests
                 app.Call("btnCloseProject_Click");
                 Assert.Null(Project.Active);
 
+                // Opening over a modified project asks to save it first.
+                app.NewProject();
+                app.Do(() => FileManager.ProjectModified = true);
                 app.Answer(Dialog.Files(path));
+                app.Reply(DialogResult.No);
                 app.Call("btnActiveProject_Click");
+                Assert.True(app.Saw("Project is modified, do you want to save ?"));
 
                 Assert.Equal(new[] { "192.168.1.20", "Conveyor" }, app.Rows("lvDeviceList").Single().Take(2));
                 var program = Project.Active.GetLadderProgram("Conveyor");
                 Assert.NotEqual(0, program.Checksum);
                 Assert.Equal(new[] { "Conveyor", program.Checksum.ToString("X"), program.Text[0] }, app.Rows("lvProgramList").Single());
+
+                // A device's configuration is stored in its DeviceConfig element.
+                File.WriteAllText(path, "<ProjectConfiguration><DeviceList><XMLDevice LadderProgramFileName=\"\"><DeviceConfig NetworkIP=\""
+                    + IPAddressExtension.IPv4(System.Net.IPAddress.Parse("192.168.1.7")) + "\" /></XMLDevice></DeviceList></ProjectConfiguration>");
+                app.Answer(Dialog.Files(path));
+                app.Call("btnActiveProject_Click");
+                Assert.Equal("192.168.1.7", app.Rows("lvDeviceList").Single()[0]);
             }
         }
 
@@ -62,6 +74,13 @@ namespace VallaRio.Tests
             {
                 Assert.NotNull(Project.Active);
                 Assert.Equal("Active Project: " + path, app.Get(() => app.Field<Label>("ActiveProjectLabel").Text));
+            }
+
+            // A file without an extension is no project.
+            using (var app = new AppSession(TestFiles.Copy("Legacy.d3g", folder, "Legacy")))
+            {
+                Assert.Null(Project.Active);
+                Assert.Equal(Cursors.Default, app.Get(() => Cursor.Current));
             }
         }
 
@@ -92,6 +111,12 @@ namespace VallaRio.Tests
                 // Saved under the current extension, beside the old file.
                 app.Call("btnSaveProject_Click");
                 Assert.True(File.Exists(Path.Combine(folder, "Legacy.d3gx")));
+
+                // A program text may end at its last rung's end marker.
+                File.WriteAllText(path, File.ReadAllText(path).Replace("rungEnd\n</Code>", "rungEnd</Code>"));
+                app.Answer(Dialog.Files(path));
+                app.Call("btnActiveProject_Click");
+                Assert.True(Project.Active.GetLadderProgram("LegacyConveyor").Project.LadderLibrary.Programs[0].compiled);
             }
         }
 
@@ -106,6 +131,11 @@ namespace VallaRio.Tests
                 app.Reply(DialogResult.Cancel);
                 app.Call("btnCloseProject_Click");
                 Assert.True(app.Saw("Project is modified, do you want to save ?"));
+                Assert.NotNull(Project.Active);
+
+                // Yes, then cancelling the Save dialog, keeps it open too.
+                app.Reply(DialogResult.Yes);
+                app.Call("btnCloseProject_Click");
                 Assert.NotNull(Project.Active);
 
                 app.Reply(DialogResult.No);
@@ -144,6 +174,7 @@ namespace VallaRio.Tests
 
                 Assert.Same(before, Project.Active);
                 Assert.True(app.Saw("ERROR: "));
+                Assert.Equal(Cursors.Default, app.Get(() => Cursor.Current));
             }
         }
     }
