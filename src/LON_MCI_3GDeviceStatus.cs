@@ -7,10 +7,10 @@ using System.Runtime.InteropServices;
   [StructLayout(LayoutKind.Sequential, Pack = 4)]
   public struct LON_MCI_3GDeviceStatus
   {
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = TelvoTixLib_Motion.MAX_3G_DEVICES)]
     public uint[] TxData;
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = TelvoTixLib_Motion.MAX_3G_DEVICES)]
     public uint[] RxData;
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = TelvoTixLib_Motion.MAX_3G_DEVICES)]
     public byte[] StatusBits;
   }
