@@ -126,9 +126,9 @@ namespace TelvoTix
         }
         return FileManager.LoadXMLText(xmlString, ref ex);
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         return null;
       }
     }
@@ -144,9 +144,9 @@ namespace TelvoTix
         var xmlSerializer = new XmlSerializer(typeof(TelvoTix_Project));
         telvoTixProject = (TelvoTix_Project)xmlSerializer.Deserialize(new StringReader(xmlString));
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         telvoTixProject = null;
       }
       // ex is set only on a thrown error; a null result with ex unset is still possible.
@@ -175,9 +175,9 @@ namespace TelvoTix
           return FileManager.LoadXMLFile(projectPath, ref ex);
         return FileManager.LoadXMLText(str, ref ex);
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         // On the fallback path ex is overwritten by any plain-load error, so the decryption error
         // is lost.
         return FileManager.LoadXMLFile(projectPath, ref ex);
