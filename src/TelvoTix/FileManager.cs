@@ -281,23 +281,23 @@ namespace TelvoTix
           xmlLadderProgram.Rungs = new XMLRung[0];
         // Rungs that are null or have fewer than six contacts are removed; the rest are renumbered
         // from 1 in order, e.g. keeping rungs 1,3,4 of 4 gives 1,2,3.
-        var list1 = ((IEnumerable<XMLRung>)xmlLadderProgram.Rungs).ToList<XMLRung>();
-        for(var index1 = 0; index1 < list1.Count; ++index1)
+        var rungs = ((IEnumerable<XMLRung>)xmlLadderProgram.Rungs).ToList<XMLRung>();
+        for(var rungIndex = 0; rungIndex < rungs.Count; ++rungIndex)
         {
-          // index1-- after RemoveAt makes the loop re-examine the element that shifted into this
+          // rungIndex-- after RemoveAt makes the loop re-examine the element that shifted into this
           // slot.
-          if(list1[index1] == null)
-            list1.RemoveAt(index1--);
-          else if(list1[index1].Contacts == null || list1[index1].Contacts.Length < 6)
-            list1.RemoveAt(index1--);
+          if(rungs[rungIndex] == null)
+            rungs.RemoveAt(rungIndex--);
+          else if(rungs[rungIndex].Contacts == null || rungs[rungIndex].Contacts.Length < 6)
+            rungs.RemoveAt(rungIndex--);
           else
           {
-            list1[index1].RungNumber = index1 + 1;
-            foreach(var xmlContact in list1[index1].Contacts)
-              xmlContact.rungNumber = list1[index1].RungNumber;
+            rungs[rungIndex].RungNumber = rungIndex + 1;
+            foreach(var xmlContact in rungs[rungIndex].Contacts)
+              xmlContact.rungNumber = rungs[rungIndex].RungNumber;
           }
         }
-        xmlLadderProgram.Rungs = list1.ToArray();
+        xmlLadderProgram.Rungs = rungs.ToArray();
       }
     }
 
