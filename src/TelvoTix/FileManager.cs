@@ -164,7 +164,7 @@ namespace TelvoTix
     {
       try
       {
-        var xmlString = (string)null;
+        string xmlString = null;
         using(TextReader textReader = new StreamReader(projectPath))
         {
           xmlString = textReader.ReadToEnd();
@@ -281,7 +281,7 @@ namespace TelvoTix
           xmlLadderProgram.Rungs = new XMLRung[0];
         // Rungs that are null or have fewer than six contacts are removed; the rest are renumbered
         // from 1 in order, e.g. keeping rungs 1,3,4 of 4 gives 1,2,3.
-        var rungs = ((IEnumerable<XMLRung>)xmlLadderProgram.Rungs).ToList<XMLRung>();
+        var rungs = xmlLadderProgram.Rungs.ToList();
         for(var rungIndex = 0; rungIndex < rungs.Count; ++rungIndex)
         {
           // rungIndex-- after RemoveAt makes the loop re-examine the element that shifted into this
@@ -307,7 +307,7 @@ namespace TelvoTix
     /// </summary>
     public static XMLLadderProgram LoadLegacyLadder(string[] ladderCode)
     {
-      var programData = (XMLLadderProgram)null;
+      XMLLadderProgram programData = null;
       var lineCount = 0;
       if(string.Compare(FileManager.SuperLogicRead(ladderCode, ref lineCount), "NetX Ladder File V2.0", true) != 0)
       {
@@ -385,10 +385,10 @@ namespace TelvoTix
                 // Timer and counter operands in compares are rewritten to their accumulator, e.g.
                 // a TMR index 5 becomes TMR:5.AC.
                 if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg1 = addresses1[1] + ":" + addresses1[2] + "." + (object)FileAttribute.AC;
+                  xmlContact.Arg1 = addresses1[1] + ":" + addresses1[2] + "." + FileAttribute.AC;
                 ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg2, out addresses1);
                 if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg2 = addresses1[1] + ":" + addresses1[2] + "." + (object)FileAttribute.AC;
+                  xmlContact.Arg2 = addresses1[1] + ":" + addresses1[2] + "." + FileAttribute.AC;
                 break;
               case EnumContactType.Output_Contact:
                 xmlContact.Destination = xmlContact.BitAddress;
@@ -403,12 +403,12 @@ namespace TelvoTix
                 ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Source, out addresses2);
                 FileType result2;
                 if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Source = addresses2[1] + ":" + addresses2[2] + "." + (object)FileAttribute.AC;
+                  xmlContact.Source = addresses2[1] + ":" + addresses2[2] + "." + FileAttribute.AC;
                 ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Destination, out addresses2);
                 // A move into a timer or counter targets its preset, so Destination gets .PR while
                 // Source gets .AC.
                 if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Destination = addresses2[1] + ":" + addresses2[2] + "." + (object)FileAttribute.PR;
+                  xmlContact.Destination = addresses2[1] + ":" + addresses2[2] + "." + FileAttribute.PR;
                 break;
               case EnumContactType.TC_Contact:
                 if(xmlContact.TCType == 1 || xmlContact.TCType == 2 || xmlContact.TCType == 3)
@@ -468,17 +468,17 @@ namespace TelvoTix
       if(string.IsNullOrEmpty(str))
       {
         lineCount = -1;
-        return (string)null;
+        return null;
       }
       if(str[0] == '"')
       {
         str = str.Remove(0, 1);
-        while(str.Last<char>() != '"')
+        while(str.Last() != '"')
         {
           str += ladderCode[lineCount];
           ++lineCount;
         }
-        if(str.Last<char>() == '"')
+        if(str.Last() == '"')
           str = str.Remove(str.Length - 1);
       }
       return str;
