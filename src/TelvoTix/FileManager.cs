@@ -321,26 +321,26 @@ namespace TelvoTix
       // of the text.
       while(lineCount > 0 && lineCount < ladderCode.Length)
       {
-        int out0;
-        if(!int.TryParse(FileManager.SuperLogicRead(ladderCode, ref lineCount), out out0))
+        int contactCount;
+        if(!int.TryParse(FileManager.SuperLogicRead(ladderCode, ref lineCount), out contactCount))
           break;
         var xmlRung = new XMLRung();
-        xmlRung.ContactCount = out0;
+        xmlRung.ContactCount = contactCount;
         xmlRung.LevelCount = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
         xmlRung.RungNumber = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
         xmlRung.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
         var xmlContactList = new List<XMLContact>();
-        var str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+        var marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
         // Each contact block is a fixed sequence of fields; several fields are read only to
         // advance the cursor and are overwritten by later reads.
-        while(string.Compare(str, "rungEnd", true) != 0)
+        while(string.Compare(marker, "rungEnd", true) != 0)
         {
           var xmlContact = new XMLContact();
           xmlContact.rungNumber = xmlRung.RungNumber;
           xmlContactList.Add(xmlContact);
           try
           {
-            var flag = false;
+            var firstScan = false;
             xmlContact.Level = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
             xmlContact.ContactType = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
@@ -360,7 +360,7 @@ namespace TelvoTix
             // The legacy flag marks a first-scan contact; for NO/NC contacts it replaces the
             // address with FIRST SCAN.
             if(System.Text.RegularExpressions.Regex.IsMatch(FileManager.SuperLogicRead(ladderCode, ref lineCount), "TRUE", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-              flag = true;
+              firstScan = true;
             xmlContact.OpCode = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Level = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
@@ -376,19 +376,19 @@ namespace TelvoTix
               case EnumContactType.NO_Contact:
               case EnumContactType.NC_Contact:
                 xmlContact.Source = xmlContact.BitAddress;
-                xmlContact.Source = !flag ? xmlContact.BitAddress : "FIRST SCAN";
+                xmlContact.Source = !firstScan ? xmlContact.BitAddress : "FIRST SCAN";
                 break;
               case EnumContactType.Compare_Contact:
-                string[] addresses1;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg1, out addresses1);
-                FileType result1;
+                string[] compareAddress;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg1, out compareAddress);
+                FileType compareFileType;
                 // Timer and counter operands in compares are rewritten to their accumulator, e.g.
                 // a TMR index 5 becomes TMR:5.AC.
-                if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg1 = addresses1[1] + ":" + addresses1[2] + "." + FileAttribute.AC;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg2, out addresses1);
-                if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg2 = addresses1[1] + ":" + addresses1[2] + "." + FileAttribute.AC;
+                if(compareAddress.Length >= 3 && Enum.TryParse<FileType>(compareAddress[1], true, out compareFileType) && (compareFileType == FileType.TMR || compareFileType == FileType.CNT))
+                  xmlContact.Arg1 = compareAddress[1] + ":" + compareAddress[2] + "." + FileAttribute.AC;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg2, out compareAddress);
+                if(compareAddress.Length >= 3 && Enum.TryParse<FileType>(compareAddress[1], true, out compareFileType) && (compareFileType == FileType.TMR || compareFileType == FileType.CNT))
+                  xmlContact.Arg2 = compareAddress[1] + ":" + compareAddress[2] + "." + FileAttribute.AC;
                 break;
               case EnumContactType.Output_Contact:
                 xmlContact.Destination = xmlContact.BitAddress;
@@ -399,16 +399,16 @@ namespace TelvoTix
                 xmlContact.Destination = "";
                 break;
               case EnumContactType.Move_Contact:
-                string[] addresses2;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Source, out addresses2);
-                FileType result2;
-                if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Source = addresses2[1] + ":" + addresses2[2] + "." + FileAttribute.AC;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Destination, out addresses2);
+                string[] moveAddress;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Source, out moveAddress);
+                FileType moveFileType;
+                if(moveAddress.Length >= 3 && Enum.TryParse<FileType>(moveAddress[1], true, out moveFileType) && (moveFileType == FileType.TMR || moveFileType == FileType.CNT))
+                  xmlContact.Source = moveAddress[1] + ":" + moveAddress[2] + "." + FileAttribute.AC;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Destination, out moveAddress);
                 // A move into a timer or counter targets its preset, so Destination gets .PR while
                 // Source gets .AC.
-                if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Destination = addresses2[1] + ":" + addresses2[2] + "." + FileAttribute.PR;
+                if(moveAddress.Length >= 3 && Enum.TryParse<FileType>(moveAddress[1], true, out moveFileType) && (moveFileType == FileType.TMR || moveFileType == FileType.CNT))
+                  xmlContact.Destination = moveAddress[1] + ":" + moveAddress[2] + "." + FileAttribute.PR;
                 break;
               case EnumContactType.TC_Contact:
                 if(xmlContact.TCType == 1 || xmlContact.TCType == 2 || xmlContact.TCType == 3)
@@ -432,7 +432,7 @@ namespace TelvoTix
             }
             xmlContact.BitAddress = "";
             xmlContact.MoveMask = 0;
-            str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+            marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
           }
           catch(Exception ex)
           {
@@ -444,9 +444,9 @@ namespace TelvoTix
             // so malformed input lacking them can run past the end of ladderCode.
             do
             {
-              str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+              marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
             }
-            while(string.Compare(str, "RungEnd", true) != 0 && string.Compare(str, "NewContact", true) != 0);
+            while(string.Compare(marker, "RungEnd", true) != 0 && string.Compare(marker, "NewContact", true) != 0);
           }
         }
         xmlRung.Contacts = xmlContactList.ToArray();
@@ -462,26 +462,26 @@ namespace TelvoTix
     /// </summary>
     private static string SuperLogicRead(string[] ladderCode, ref int lineCount)
     {
-      var str = ladderCode[lineCount];
+      var field = ladderCode[lineCount];
       ++lineCount;
       // An empty or null line signals end of data: lineCount becomes -1 and null is returned.
-      if(string.IsNullOrEmpty(str))
+      if(string.IsNullOrEmpty(field))
       {
         lineCount = -1;
         return null;
       }
-      if(str[0] == '"')
+      if(field[0] == '"')
       {
-        str = str.Remove(0, 1);
-        while(str.Last() != '"')
+        field = field.Remove(0, 1);
+        while(field.Last() != '"')
         {
-          str += ladderCode[lineCount];
+          field += ladderCode[lineCount];
           ++lineCount;
         }
-        if(str.Last() == '"')
-          str = str.Remove(str.Length - 1);
+        if(field.Last() == '"')
+          field = field.Remove(field.Length - 1);
       }
-      return str;
+      return field;
     }
   }
 }
