@@ -309,7 +309,7 @@ namespace TelvoTix
     {
       XMLLadderProgram programData = null;
       var lineCount = 0;
-      if(string.Compare(FileManager.SuperLogicRead(ladderCode, ref lineCount), "NetX Ladder File V2.0", true) != 0)
+      if(string.Compare(FileManager.SuperLogicRead(ladderCode, ref lineCount), FileManager.LdrE_FileSignature, true) != 0)
       {
         NotificationManager.NotifyUser(NotifyType.ERROR_FILE_OPEN, new Exception("The selected file is an invalid format"));
         return null;
