@@ -411,22 +411,22 @@ namespace TelvoTix
                   xmlContact.Destination = moveAddress[1] + ":" + moveAddress[2] + "." + FileAttribute.PR;
                 break;
               case EnumContactType.TC_Contact:
-                if(xmlContact.TCType == 1 || xmlContact.TCType == 2 || xmlContact.TCType == 3)
+                if(xmlContact.TCType == (int)EnumTCType.TON || xmlContact.TCType == (int)EnumTCType.TOFF || xmlContact.TCType == (int)EnumTCType.RTO)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.INFO, "Timer Contact Preset multiplied by 10 to match real time in milliseconds", xmlContact, programData));
                   xmlContact.TCPreset *= 10;
                 }
                 // Unsupported retentive timers and down counters are downgraded to TON and UP_CNT
                 // and logged as errors.
-                if(xmlContact.TCType == 3)
+                if(xmlContact.TCType == (int)EnumTCType.RTO)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "Contact could not be imported. Retentive Timer not supported in TelvoTix", xmlContact, programData));
-                  xmlContact.TCType = 1;
+                  xmlContact.TCType = (int)EnumTCType.TON;
                 }
-                else if(xmlContact.TCType == 5)
+                else if(xmlContact.TCType == (int)EnumTCType.DN_CNT)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "Contact could not be imported. Down Counter not supported in TelvoTix", xmlContact, programData));
-                  xmlContact.TCType = 4;
+                  xmlContact.TCType = (int)EnumTCType.UP_CNT;
                 }
                 break;
             }
@@ -438,7 +438,7 @@ namespace TelvoTix
           {
             // A failed contact is kept as a Short_Output_Contact when at position 6, otherwise a
             // Short_Contact, so the rung still has a placeholder.
-            xmlContact.ContactType = xmlContact.Position == 6 ? 5 : 4;
+            xmlContact.ContactType = xmlContact.Position == 6 ? (int)EnumContactType.Short_Output_Contact : (int)EnumContactType.Short_Contact;
             Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "An Exception occured while importing contact  -- " + ex.Message, xmlContact, programData));
             // Skips to the next contact or rung end; this loop reads until one of those markers,
             // so malformed input lacking them can run past the end of ladderCode.
