@@ -170,10 +170,10 @@ namespace TelvoTix
           xmlString = textReader.ReadToEnd();
           textReader.Dispose();
         }
-        var str = FileEncrypter.Decrypt(xmlString, "EncryptedData");
-        if(string.IsNullOrEmpty(str))
+        var decryptedXml = FileEncrypter.Decrypt(xmlString, "EncryptedData");
+        if(string.IsNullOrEmpty(decryptedXml))
           return FileManager.LoadXMLFile(projectPath, ref ex);
-        return FileManager.LoadXMLText(str, ref ex);
+        return FileManager.LoadXMLText(decryptedXml, ref ex);
       }
       catch(Exception error)
       {
@@ -199,15 +199,15 @@ namespace TelvoTix
         // An empty prefix/namespace pair stops XmlSerializer from writing the default xsi and xsd
         // namespace declarations.
         namespaces.Add("", "");
-        var str = "";
+        var xmlText = "";
         using(StringWriter stringWriter = new StringWriter())
         {
           var xmlSerializer = new XmlSerializer(typeof(TelvoTix_Project));
           xmlSerializer.Serialize(stringWriter, project, namespaces);
-          str = stringWriter.GetStringBuilder().ToString();
+          xmlText = stringWriter.GetStringBuilder().ToString();
           stringWriter.Dispose();
         }
-        return str;
+        return xmlText;
       }
       catch(Exception ex)
       {
