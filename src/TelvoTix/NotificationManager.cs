@@ -37,69 +37,69 @@ namespace TelvoTix
     /// </summary>
     private static DialogResult DoNotify(Control hostControl, NotifyType note, Exception ex = null)
     {
-      var obj = ex == null ? string.Empty : ex.Message;
+      var message = ex == null ? string.Empty : ex.Message;
       switch(note)
       {
         case NotifyType.INFO_MISC:
-          return MessageBox.Show(hostControl, obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+          return MessageBox.Show(hostControl, message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         case NotifyType.ERROR_MISC:
-          return MessageBox.Show(hostControl, "ERROR: " + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "ERROR: " + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.WARNING_MISC:
-          return MessageBox.Show(hostControl, "WARNING: " + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show(hostControl, "WARNING: " + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.REQUEST_MISC:
-          return MessageBox.Show(hostControl, obj, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+          return MessageBox.Show(hostControl, message, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
         case NotifyType.ERROR_FILE_OPEN:
-          return MessageBox.Show(hostControl, "Could not open selected file.\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show(hostControl, "Could not open selected file.\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.ERROR_PROJECT_LOAD:
-          return MessageBox.Show(hostControl, "Error creating project\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Error creating project\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_PROJECT_SAVE:
-          return MessageBox.Show(hostControl, "Error saving the project\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Error saving the project\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_CONNECTION_FAILED:
-          return MessageBox.Show(hostControl, "Could not connect to the " + IDE.PlatformName + " Device\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Could not connect to the " + IDE.PlatformName + " Device\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_FEATURE_ACTIVATION:
-          return MessageBox.Show(hostControl, "Feature Activation Error.\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Feature Activation Error.\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_LADDER_LOAD:
-          return MessageBox.Show(hostControl, "Could not download the Ladder Program to the " + IDE.PlatformName + " Device\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Could not download the Ladder Program to the " + IDE.PlatformName + " Device\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_LADDER_RUN:
-          return MessageBox.Show(hostControl, "Could not run the Ladder Program on the " + IDE.PlatformName + " Device\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Could not run the Ladder Program on the " + IDE.PlatformName + " Device\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_LADDER_STOP:
-          return MessageBox.Show(hostControl, "Could not stop the Ladder Program on the " + IDE.PlatformName + " Device\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show(hostControl, "Could not stop the Ladder Program on the " + IDE.PlatformName + " Device\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.ERROR_CONNECTION_REQUIRED:
-          return MessageBox.Show(hostControl, "Connection Required\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show(hostControl, "Connection Required\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.ERROR_MISMATCH_PROJECT:
           // This and the following cases pass no owner window, so the box is not parented to
           // hostControl.
-          return MessageBox.Show("The active project on the " + IDE.PlatformName + " Device does not match the current project\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show("The active project on the " + IDE.PlatformName + " Device does not match the current project\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.ERROR_MISMATCH_LADDER:
-          return MessageBox.Show("The active program on the " + IDE.PlatformName + " Device does not match the current program\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show("The active program on the " + IDE.PlatformName + " Device does not match the current program\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.ERROR_MONITOR_FAILED:
-          return MessageBox.Show("Could not monitor the current connection " + IDE.PlatformName + " Device\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+          return MessageBox.Show("Could not monitor the current connection " + IDE.PlatformName + " Device\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.ERROR_UNSUPPORTED_ON_PLATFORM:
           // Re-enters itself as ERROR_MISC so the text gets the ERROR prefix and Hand icon of that
           // case.
-          return NotificationManager.DoNotify(hostControl, NotifyType.ERROR_MISC, new Exception("The selected function is not supported on the current platform\n\n" + obj));
+          return NotificationManager.DoNotify(hostControl, NotifyType.ERROR_MISC, new Exception("The selected function is not supported on the current platform\n\n" + message));
         case NotifyType.ERROR_EXCEPTION:
-          return MessageBox.Show("A Runtime Exception was detected.\n\n" + obj + "\n\nClear this exception?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Hand);
+          return MessageBox.Show("A Runtime Exception was detected.\n\n" + message + "\n\nClear this exception?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Hand);
         case NotifyType.COMPILE_FAILED:
-          return MessageBox.Show("Build Error\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          return MessageBox.Show("Build Error\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         case NotifyType.COMPILE_SUCCESS:
-          return MessageBox.Show("Ladde Compile Success\n\n" + obj, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+          return MessageBox.Show("Ladde Compile Success\n\n" + message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         case NotifyType.WARNING_TRIAL_VERSION:
           return MessageBox.Show("The TelvoTix Soft PLC will terminate in a few minutes. Get the full version now for uninterrupted use and even greater features!", "TelvoTix Soft PLC Trial Version Detected", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         case NotifyType.REQUEST_SAVE_PROJECT:
           // Adds a blank line only when there is extra text, so the question is not preceded by
           // empty lines.
-          if(!string.IsNullOrEmpty(obj))
-            obj += "\n\n";
-          return MessageBox.Show(obj + "Save changes to the current project?", Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
+          if(!string.IsNullOrEmpty(message))
+            message += "\n\n";
+          return MessageBox.Show(message + "Save changes to the current project?", Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
         case NotifyType.REQUEST_SAVE_FILE:
-          return MessageBox.Show("Save changes to \"" + obj + "\"?", Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
+          return MessageBox.Show("Save changes to \"" + message + "\"?", Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
         case NotifyType.REQUEST_FILE_OVERWRITE:
-          return MessageBox.Show("File \"" + obj + "\" already exists. Overwrite?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
+          return MessageBox.Show("File \"" + message + "\" already exists. Overwrite?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
         case NotifyType.REQUEST_DOWNLOAD_PROJECT:
-          if(!string.IsNullOrEmpty(obj))
-            obj += "\n\n";
-          return MessageBox.Show(obj + "Download project to the " + IDE.PlatformName + " Device?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
+          if(!string.IsNullOrEmpty(message))
+            message += "\n\n";
+          return MessageBox.Show(message + "Download project to the " + IDE.PlatformName + " Device?", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
         default:
           return DialogResult.OK;
       }
