@@ -302,8 +302,8 @@ namespace TelvoTix {
             XMLLadderProgram copy = (XMLLadderProgram)this.MemberwiseClone();
 
             var listcopy = new List<XMLRung>();
-            foreach (XMLRung obj in rungsField ?? new XMLRung[0])
-                listcopy.Add(obj.Copy());
+            foreach (XMLRung rung in rungsField ?? new XMLRung[0])
+                listcopy.Add(rung.Copy());
 
             copy.Rungs = listcopy.ToArray();
             return copy;
@@ -438,8 +438,8 @@ namespace TelvoTix {
         public XMLRung Copy() {
             XMLRung copy = (XMLRung)this.MemberwiseClone();
             var listcopy = new List<XMLContact>();
-            foreach (XMLContact g in Contacts ?? new XMLContact[0])
-                listcopy.Add(g.Copy());
+            foreach (XMLContact contact in Contacts ?? new XMLContact[0])
+                listcopy.Add(contact.Copy());
             copy.Contacts = listcopy.ToArray();
             return copy;
         }
