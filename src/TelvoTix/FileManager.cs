@@ -126,9 +126,9 @@ namespace TelvoTix
         }
         return FileManager.LoadXMLText(xmlString, ref ex);
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         return null;
       }
     }
@@ -144,9 +144,9 @@ namespace TelvoTix
         var xmlSerializer = new XmlSerializer(typeof(TelvoTix_Project));
         telvoTixProject = (TelvoTix_Project)xmlSerializer.Deserialize(new StringReader(xmlString));
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         telvoTixProject = null;
       }
       // ex is set only on a thrown error; a null result with ex unset is still possible.
@@ -164,20 +164,20 @@ namespace TelvoTix
     {
       try
       {
-        var xmlString = (string)null;
+        string xmlString = null;
         using(TextReader textReader = new StreamReader(projectPath))
         {
           xmlString = textReader.ReadToEnd();
           textReader.Dispose();
         }
-        var str = FileEncrypter.Decrypt(xmlString, "EncryptedData");
-        if(string.IsNullOrEmpty(str))
+        var decryptedXml = FileEncrypter.Decrypt(xmlString, "EncryptedData");
+        if(string.IsNullOrEmpty(decryptedXml))
           return FileManager.LoadXMLFile(projectPath, ref ex);
-        return FileManager.LoadXMLText(str, ref ex);
+        return FileManager.LoadXMLText(decryptedXml, ref ex);
       }
-      catch(Exception ex1)
+      catch(Exception error)
       {
-        ex = ex1;
+        ex = error;
         // On the fallback path ex is overwritten by any plain-load error, so the decryption error
         // is lost.
         return FileManager.LoadXMLFile(projectPath, ref ex);
@@ -199,15 +199,15 @@ namespace TelvoTix
         // An empty prefix/namespace pair stops XmlSerializer from writing the default xsi and xsd
         // namespace declarations.
         namespaces.Add("", "");
-        var str = "";
+        var xmlText = "";
         using(StringWriter stringWriter = new StringWriter())
         {
           var xmlSerializer = new XmlSerializer(typeof(TelvoTix_Project));
           xmlSerializer.Serialize(stringWriter, project, namespaces);
-          str = stringWriter.GetStringBuilder().ToString();
+          xmlText = stringWriter.GetStringBuilder().ToString();
           stringWriter.Dispose();
         }
-        return str;
+        return xmlText;
       }
       catch(Exception ex)
       {
@@ -281,23 +281,23 @@ namespace TelvoTix
           xmlLadderProgram.Rungs = new XMLRung[0];
         // Rungs that are null or have fewer than six contacts are removed; the rest are renumbered
         // from 1 in order, e.g. keeping rungs 1,3,4 of 4 gives 1,2,3.
-        var list1 = ((IEnumerable<XMLRung>)xmlLadderProgram.Rungs).ToList<XMLRung>();
-        for(var index1 = 0; index1 < list1.Count; ++index1)
+        var rungs = xmlLadderProgram.Rungs.ToList();
+        for(var rungIndex = 0; rungIndex < rungs.Count; ++rungIndex)
         {
-          // index1-- after RemoveAt makes the loop re-examine the element that shifted into this
+          // rungIndex-- after RemoveAt makes the loop re-examine the element that shifted into this
           // slot.
-          if(list1[index1] == null)
-            list1.RemoveAt(index1--);
-          else if(list1[index1].Contacts == null || list1[index1].Contacts.Length < 6)
-            list1.RemoveAt(index1--);
+          if(rungs[rungIndex] == null)
+            rungs.RemoveAt(rungIndex--);
+          else if(rungs[rungIndex].Contacts == null || rungs[rungIndex].Contacts.Length < 6)
+            rungs.RemoveAt(rungIndex--);
           else
           {
-            list1[index1].RungNumber = index1 + 1;
-            foreach(var xmlContact in list1[index1].Contacts)
-              xmlContact.rungNumber = list1[index1].RungNumber;
+            rungs[rungIndex].RungNumber = rungIndex + 1;
+            foreach(var xmlContact in rungs[rungIndex].Contacts)
+              xmlContact.rungNumber = rungs[rungIndex].RungNumber;
           }
         }
-        xmlLadderProgram.Rungs = list1.ToArray();
+        xmlLadderProgram.Rungs = rungs.ToArray();
       }
     }
 
@@ -307,9 +307,9 @@ namespace TelvoTix
     /// </summary>
     public static XMLLadderProgram LoadLegacyLadder(string[] ladderCode)
     {
-      var programData = (XMLLadderProgram)null;
+      XMLLadderProgram programData = null;
       var lineCount = 0;
-      if(string.Compare(FileManager.SuperLogicRead(ladderCode, ref lineCount), "NetX Ladder File V2.0", true) != 0)
+      if(string.Compare(FileManager.SuperLogicRead(ladderCode, ref lineCount), FileManager.LdrE_FileSignature, true) != 0)
       {
         NotificationManager.NotifyUser(NotifyType.ERROR_FILE_OPEN, new Exception("The selected file is an invalid format"));
         return null;
@@ -321,26 +321,26 @@ namespace TelvoTix
       // of the text.
       while(lineCount > 0 && lineCount < ladderCode.Length)
       {
-        int out0;
-        if(!int.TryParse(FileManager.SuperLogicRead(ladderCode, ref lineCount), out out0))
+        int contactCount;
+        if(!int.TryParse(FileManager.SuperLogicRead(ladderCode, ref lineCount), out contactCount))
           break;
         var xmlRung = new XMLRung();
-        xmlRung.ContactCount = out0;
+        xmlRung.ContactCount = contactCount;
         xmlRung.LevelCount = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
         xmlRung.RungNumber = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
         xmlRung.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
         var xmlContactList = new List<XMLContact>();
-        var str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+        var marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
         // Each contact block is a fixed sequence of fields; several fields are read only to
         // advance the cursor and are overwritten by later reads.
-        while(string.Compare(str, "rungEnd", true) != 0)
+        while(string.Compare(marker, "rungEnd", true) != 0)
         {
           var xmlContact = new XMLContact();
           xmlContact.rungNumber = xmlRung.RungNumber;
           xmlContactList.Add(xmlContact);
           try
           {
-            var flag = false;
+            var firstScan = false;
             xmlContact.Level = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
             xmlContact.ContactType = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
@@ -360,7 +360,7 @@ namespace TelvoTix
             // The legacy flag marks a first-scan contact; for NO/NC contacts it replaces the
             // address with FIRST SCAN.
             if(System.Text.RegularExpressions.Regex.IsMatch(FileManager.SuperLogicRead(ladderCode, ref lineCount), "TRUE", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-              flag = true;
+              firstScan = true;
             xmlContact.OpCode = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Level = Convert.ToInt32(FileManager.SuperLogicRead(ladderCode, ref lineCount));
             xmlContact.Comment = FileManager.SuperLogicRead(ladderCode, ref lineCount);
@@ -376,19 +376,19 @@ namespace TelvoTix
               case EnumContactType.NO_Contact:
               case EnumContactType.NC_Contact:
                 xmlContact.Source = xmlContact.BitAddress;
-                xmlContact.Source = !flag ? xmlContact.BitAddress : "FIRST SCAN";
+                xmlContact.Source = !firstScan ? xmlContact.BitAddress : "FIRST SCAN";
                 break;
               case EnumContactType.Compare_Contact:
-                string[] addresses1;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg1, out addresses1);
-                FileType result1;
+                string[] compareAddress;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg1, out compareAddress);
+                FileType compareFileType;
                 // Timer and counter operands in compares are rewritten to their accumulator, e.g.
                 // a TMR index 5 becomes TMR:5.AC.
-                if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg1 = addresses1[1] + ":" + addresses1[2] + "." + (object)FileAttribute.AC;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg2, out addresses1);
-                if(addresses1.Length >= 3 && Enum.TryParse<FileType>(addresses1[1], true, out result1) && (result1 == FileType.TMR || result1 == FileType.CNT))
-                  xmlContact.Arg2 = addresses1[1] + ":" + addresses1[2] + "." + (object)FileAttribute.AC;
+                if(compareAddress.Length >= 3 && Enum.TryParse<FileType>(compareAddress[1], true, out compareFileType) && (compareFileType == FileType.TMR || compareFileType == FileType.CNT))
+                  xmlContact.Arg1 = compareAddress[1] + ":" + compareAddress[2] + "." + FileAttribute.AC;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Arg2, out compareAddress);
+                if(compareAddress.Length >= 3 && Enum.TryParse<FileType>(compareAddress[1], true, out compareFileType) && (compareFileType == FileType.TMR || compareFileType == FileType.CNT))
+                  xmlContact.Arg2 = compareAddress[1] + ":" + compareAddress[2] + "." + FileAttribute.AC;
                 break;
               case EnumContactType.Output_Contact:
                 xmlContact.Destination = xmlContact.BitAddress;
@@ -399,54 +399,54 @@ namespace TelvoTix
                 xmlContact.Destination = "";
                 break;
               case EnumContactType.Move_Contact:
-                string[] addresses2;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Source, out addresses2);
-                FileType result2;
-                if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Source = addresses2[1] + ":" + addresses2[2] + "." + (object)FileAttribute.AC;
-                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Destination, out addresses2);
+                string[] moveAddress;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Source, out moveAddress);
+                FileType moveFileType;
+                if(moveAddress.Length >= 3 && Enum.TryParse<FileType>(moveAddress[1], true, out moveFileType) && (moveFileType == FileType.TMR || moveFileType == FileType.CNT))
+                  xmlContact.Source = moveAddress[1] + ":" + moveAddress[2] + "." + FileAttribute.AC;
+                ObroVel.Compiler.Instance.ParsePrimitiveAddress(null, xmlContact.Destination, out moveAddress);
                 // A move into a timer or counter targets its preset, so Destination gets .PR while
                 // Source gets .AC.
-                if(addresses2.Length >= 3 && Enum.TryParse<FileType>(addresses2[1], true, out result2) && (result2 == FileType.TMR || result2 == FileType.CNT))
-                  xmlContact.Destination = addresses2[1] + ":" + addresses2[2] + "." + (object)FileAttribute.PR;
+                if(moveAddress.Length >= 3 && Enum.TryParse<FileType>(moveAddress[1], true, out moveFileType) && (moveFileType == FileType.TMR || moveFileType == FileType.CNT))
+                  xmlContact.Destination = moveAddress[1] + ":" + moveAddress[2] + "." + FileAttribute.PR;
                 break;
               case EnumContactType.TC_Contact:
-                if(xmlContact.TCType == 1 || xmlContact.TCType == 2 || xmlContact.TCType == 3)
+                if(xmlContact.TCType == (int)EnumTCType.TON || xmlContact.TCType == (int)EnumTCType.TOFF || xmlContact.TCType == (int)EnumTCType.RTO)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.INFO, "Timer Contact Preset multiplied by 10 to match real time in milliseconds", xmlContact, programData));
                   xmlContact.TCPreset *= 10;
                 }
                 // Unsupported retentive timers and down counters are downgraded to TON and UP_CNT
                 // and logged as errors.
-                if(xmlContact.TCType == 3)
+                if(xmlContact.TCType == (int)EnumTCType.RTO)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "Contact could not be imported. Retentive Timer not supported in TelvoTix", xmlContact, programData));
-                  xmlContact.TCType = 1;
+                  xmlContact.TCType = (int)EnumTCType.TON;
                 }
-                else if(xmlContact.TCType == 5)
+                else if(xmlContact.TCType == (int)EnumTCType.DN_CNT)
                 {
                   Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "Contact could not be imported. Down Counter not supported in TelvoTix", xmlContact, programData));
-                  xmlContact.TCType = 4;
+                  xmlContact.TCType = (int)EnumTCType.UP_CNT;
                 }
                 break;
             }
             xmlContact.BitAddress = "";
             xmlContact.MoveMask = 0;
-            str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+            marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
           }
           catch(Exception ex)
           {
             // A failed contact is kept as a Short_Output_Contact when at position 6, otherwise a
             // Short_Contact, so the rung still has a placeholder.
-            xmlContact.ContactType = xmlContact.Position == 6 ? 5 : 4;
+            xmlContact.ContactType = xmlContact.Position == 6 ? (int)EnumContactType.Short_Output_Contact : (int)EnumContactType.Short_Contact;
             Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "An Exception occured while importing contact  -- " + ex.Message, xmlContact, programData));
             // Skips to the next contact or rung end; this loop reads until one of those markers,
             // so malformed input lacking them can run past the end of ladderCode.
             do
             {
-              str = FileManager.SuperLogicRead(ladderCode, ref lineCount);
+              marker = FileManager.SuperLogicRead(ladderCode, ref lineCount);
             }
-            while(string.Compare(str, "RungEnd", true) != 0 && string.Compare(str, "NewContact", true) != 0);
+            while(string.Compare(marker, "RungEnd", true) != 0 && string.Compare(marker, "NewContact", true) != 0);
           }
         }
         xmlRung.Contacts = xmlContactList.ToArray();
@@ -462,26 +462,26 @@ namespace TelvoTix
     /// </summary>
     private static string SuperLogicRead(string[] ladderCode, ref int lineCount)
     {
-      var str = ladderCode[lineCount];
+      var field = ladderCode[lineCount];
       ++lineCount;
       // An empty or null line signals end of data: lineCount becomes -1 and null is returned.
-      if(string.IsNullOrEmpty(str))
+      if(string.IsNullOrEmpty(field))
       {
         lineCount = -1;
-        return (string)null;
+        return null;
       }
-      if(str[0] == '"')
+      if(field[0] == '"')
       {
-        str = str.Remove(0, 1);
-        while(str.Last<char>() != '"')
+        field = field.Remove(0, 1);
+        while(field.Last() != '"')
         {
-          str += ladderCode[lineCount];
+          field += ladderCode[lineCount];
           ++lineCount;
         }
-        if(str.Last<char>() == '"')
-          str = str.Remove(str.Length - 1);
+        if(field.Last() == '"')
+          field = field.Remove(field.Length - 1);
       }
-      return str;
+      return field;
     }
   }
 }
