@@ -1546,7 +1546,7 @@ namespace VallaRio
                         else if (errorMsg.MsgType == (REPLY_MSG_TYPE | ERROR_MSG_TYPE | MsgCode))
                         {
                             // error response
-                            errorCode = (uint)errorMsg.ErrorCode;
+                            errorCode = errorMsg.ErrorCode;
                             return -1; //error on expected port
                         }
                     }
@@ -1726,7 +1726,7 @@ namespace VallaRio
             public uint dwArg2;
             public uint dwArg3;
             public uint dwArg4;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public Byte[] bArg;
         };
 
@@ -1759,11 +1759,11 @@ namespace VallaRio
         {
             public UInt32 IP_Msg_Sign;
             public UInt32 MsgType;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public uint[] iArg;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public float[] fArg;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public Byte[] bArg;
         };
 
