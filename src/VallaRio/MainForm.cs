@@ -1743,7 +1743,7 @@ namespace VallaRio
                 System.Windows.Forms.MessageBox.Show("Firmware Programming Success");
                 return;
             }
-            else if (errorCode == 10005)
+            else if (errorCode == _3GComms.ERROR_FILE_UNKNOWN_PLATFORM)
             {
                 System.Windows.Forms.MessageBox.Show("The selected firmware file is not valid for any known platform");
                 return;

@@ -912,7 +912,7 @@ namespace VallaRio
                     errorCode = 0;
                     // This is a fixed maximum transfer size. The whole buffer is decoded,
                     // including any unused trailing zero bytes.
-                    byte[] fileBuffer = new byte[131122];
+                    byte[] fileBuffer = new byte[ObroVel.Comms.PROG_BFR_SZ];
                     errorCode = ObroVel.Device.s3gUploadFile(fileBuffer);
                     fileContents = Encoding.UTF8.GetString(fileBuffer);
                     // This returned code is treated as a failed transfer. Any other code goes on
@@ -991,7 +991,7 @@ namespace VallaRio
                 {
                     string fileContents = "";
                     errorCode = 0;
-                    byte[] fileBuffer = new byte[131122];
+                    byte[] fileBuffer = new byte[ObroVel.Comms.PROG_BFR_SZ];
                     errorCode = ObroVel.Device.s3gUploadFile(fileBuffer);
                     fileContents = Encoding.UTF8.GetString(fileBuffer);
                     if (errorCode == 0x4E20)
