@@ -669,7 +669,6 @@ namespace VallaRio
                 textWriter.Dispose();
             }
 
-            var startInfo = new System.Diagnostics.ProcessStartInfo(exportPath);
             var ps = System.Diagnostics.Process.Start(exportPath);
             // No process is returned when the file is handed to an editor that is already running.
             if (ps != null)

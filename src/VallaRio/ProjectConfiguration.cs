@@ -259,8 +259,7 @@ namespace VallaRio
         /// </summary>
         /// <param name="programName">Program to Remove</param>
         public bool RemoveLadderProgram(string programName) {
-            LadderProgram program = this.GetLadderProgram(programName);
-            return this.RemoveLadderProgram(program);
+            return this.RemoveLadderProgram(this.GetLadderProgram(programName));
         }
 
         /// <summary>
@@ -269,9 +268,7 @@ namespace VallaRio
         /// <param name="ladderProgram">Ladder Program to remove.</param>
         public bool RemoveLadderProgram(LadderProgram ladderProgram) {
 
-            LadderProgram[] progs = new LadderProgram[] { ladderProgram };
-
-            return RemoveLadderProgram(progs);
+            return RemoveLadderProgram(new LadderProgram[] { ladderProgram });
         }
 
         public bool RemoveLadderProgram(LadderProgram[] ladderPrograms) {
