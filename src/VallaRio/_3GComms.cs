@@ -1798,9 +1798,9 @@ namespace VallaRio
         {
             // The structures are compared by their marshalled bytes, so array fields are compared
             // by content, not by reference.
-            byte[] struggle1 = _3GComms.StructureToByteArray(arg1);
-            byte[] struggle2 = _3GComms.StructureToByteArray(arg2);
-            return struggle1.SequenceEqual(struggle2);
+            byte[] bytes1 = _3GComms.StructureToByteArray(arg1);
+            byte[] bytes2 = _3GComms.StructureToByteArray(arg2);
+            return bytes1.SequenceEqual(bytes2);
         }
 
         /// <summary>
