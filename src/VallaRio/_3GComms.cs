@@ -228,9 +228,9 @@ namespace VallaRio
                             catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                             IPEndPoint s3GEndPoint = (IPEndPoint)DevAddr;
                             //byte or ID of the device
-                            byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
-                            msgGeneric tempGP = new msgGeneric();
-                            if (Disect_RxGenericPacket(RxBytes, FWUPG_IPFW_INFO, ref tempGP))
+                            byte deviceID = s3GEndPoint.Address.GetAddressBytes()[3];
+                            msgGeneric deviceInfoMessage = new msgGeneric();
+                            if (Disect_RxGenericPacket(RxBytes, FWUPG_IPFW_INFO, ref deviceInfoMessage))
                             {
                                 // This writes into the mask object held in the tuple, which is the
                                 // same IPAddress instance returned by GetNetworkAdapters for this
@@ -238,9 +238,9 @@ namespace VallaRio
                                 s3GSocketBundle.Item3.Address = (IPAddress.Parse("255.255.255.0")).Address;
                                 if ((s3GEndPoint.Address.Address & s3GSocketBundle.Item3.Address) == (s3GSocketBundle.Item2.Address & s3GSocketBundle.Item3.Address))
                                 {
-                                    NetworkDevice newDevice = new NetworkDevice(((IPEndPoint)s3GSocketBundle.Item1.LocalEndPoint).Address, devIP, tempGP);
-                                    if (!networkDevices.ContainsKey(devIP))
-                                        networkDevices.Add(devIP, newDevice);
+                                    NetworkDevice newDevice = new NetworkDevice(((IPEndPoint)s3GSocketBundle.Item1.LocalEndPoint).Address, deviceID, deviceInfoMessage);
+                                    if (!networkDevices.ContainsKey(deviceID))
+                                        networkDevices.Add(deviceID, newDevice);
                                 }
                             }
                         }
@@ -295,19 +295,19 @@ namespace VallaRio
                     catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                     IPEndPoint s3GEndPoint = (IPEndPoint)devAddr;
                     //ID of the device
-                    byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
-                    msgGeneric tempGP = new msgGeneric();
-                    if (Disect_RxGenericPacket(rxBytes, FWUPG_IPFW_INFO, ref tempGP))
+                    byte deviceID = s3GEndPoint.Address.GetAddressBytes()[3];
+                    msgGeneric deviceInfoMessage = new msgGeneric();
+                    if (Disect_RxGenericPacket(rxBytes, FWUPG_IPFW_INFO, ref deviceInfoMessage))
                     {
                         // Only the first reply from a given device is kept. The loop below ends as
                         // soon as one device is recorded, or when the time runs out.
-                        if (!networkDevices.ContainsKey(devIP))
+                        if (!networkDevices.ContainsKey(deviceID))
                         {
                             // The device is recorded under the address that was asked for, not the
                             // address the reply came from.
-                            NetworkDevice newDevice = new NetworkDevice(deviceIP, devIP, tempGP);
+                            NetworkDevice newDevice = new NetworkDevice(deviceIP, deviceID, deviceInfoMessage);
                             newDevice.AdapterIP = netIP;
-                            networkDevices.Add(devIP, newDevice);
+                            networkDevices.Add(deviceID, newDevice);
                         }
                     }
                 }
