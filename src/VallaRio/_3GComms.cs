@@ -480,14 +480,14 @@ namespace VallaRio
                 #region setup progname
                 // Size, data counts and checksum are all in 16-bit words. For example, a 2048-byte
                 // payload is sent as 1024 words.
-                uint progNameSize = (uint)programBuffer.Length / sizeof(ushort);
+                uint programWordCount = (uint)programBuffer.Length / sizeof(ushort);
                 //Send firmware programming request for all devices on the network
                 byte[] s3GTxBuffer = StructureToByteArray(new msgGeneric()
                 {
                     MsgSign = OBROVEL_MSG_SIGN,
                     MsgType = FWUPG_START | (broadcastProgram ? NO_RESPONSE_MSG : 0),
                     dwArg1 = customDeviceProfile.ProgramKey,
-                    dwArg2 = progNameSize,
+                    dwArg2 = programWordCount,
                     dwArg3 = (uint)checksum,
                     dwArg4 = progSessID
                 });
