@@ -1201,10 +1201,10 @@ namespace VallaRio
                 // Completed devices plus the fraction of the current transfer, both divided by the
                 // number of queued devices.
                 actionProgress = currentDownloadCount / totalDownloadCount;
-                float c = ObroVel.Device.s3gGetFileTransmitProgress() / 100.0f;
-                if (c >= 0)
+                float transferProgress = ObroVel.Device.s3gGetFileTransmitProgress() / 100.0f;
+                if (transferProgress >= 0)
                 {
-                    actionProgress += c / totalDownloadCount;
+                    actionProgress += transferProgress / totalDownloadCount;
                 }
                 if (!fileTransferring)
                 {
