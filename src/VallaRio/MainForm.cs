@@ -1748,8 +1748,8 @@ namespace VallaRio
                 return;
             }
             string message = "Device(s): ";
-            foreach (var death in programFailures)
-                message += death.ID + " ";
+            foreach (var failedDevice in programFailures)
+                message += failedDevice.ID + " ";
             message += " firmware programming error. (ERROR CODE=" + errorCode + ")\nScan the network again and re-program these error devices";
             System.Windows.Forms.MessageBox.Show(message, "", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
