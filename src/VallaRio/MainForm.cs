@@ -1519,7 +1519,7 @@ namespace VallaRio
             System.Windows.Forms.MessageBox.Show("A copy of the selected program is created with name\n" + newProgram.ProgramName, "VallaRio");
         }
 
-        private LadderProgram getLadderProg(string pn)
+        private LadderProgram getLadderProg(string programName)
         {
             if ((FileManager.ActiveProject == null) || (FileManager.ActiveProject.LadderLibrary == null))
                 return null;
@@ -1527,7 +1527,7 @@ namespace VallaRio
             {
                 // The comparison is case-sensitive, unlike the editor-watch checks, which ignore
                 // case.
-                if (program.ProgramName == pn)
+                if (program.ProgramName == programName)
                     return program;
             }
             return null;
