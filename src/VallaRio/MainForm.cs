@@ -669,10 +669,10 @@ namespace VallaRio
                 textWriter.Dispose();
             }
 
-            var ps = System.Diagnostics.Process.Start(exportPath);
+            var editorProcess = System.Diagnostics.Process.Start(exportPath);
             // No process is returned when the file is handed to an editor that is already running.
-            if (ps != null)
-                watchFiles.Add(new FileWatchInfo(ps));
+            if (editorProcess != null)
+                watchFiles.Add(new FileWatchInfo(editorProcess));
             this.timer2.Enabled = true;
         }
 
