@@ -1052,10 +1052,10 @@ namespace VallaRio
 
             // Works from the last scan without scanning again. Devices not in the project count as
             // new and skip the other checks.
-            foreach (var network in _3GComms.networkDevices)
+            foreach (var pair in _3GComms.networkDevices)
             {
-                var projectDevice = FileManager.ActiveProject.GetDevice(network.Value.ID);
-                if ((projectDevice == null) && (network.Value != null))
+                var projectDevice = FileManager.ActiveProject.GetDevice(pair.Value.ID);
+                if ((projectDevice == null) && (pair.Value != null))
                 {
                     newDevices++;
                     continue;
@@ -1064,7 +1064,7 @@ namespace VallaRio
                 ObroVel.Device.Config devConfig;
                 // A config that cannot be read counts as misconfigured, the same as a config that
                 // differs.
-                if ((ObroVel.Device.GetConfiguration(network.Value.AdapterIP, network.Value.ID, out devConfig) != 0) || (_3GComms.MemoryCompare(projectDevice.Config, devConfig) == false))
+                if ((ObroVel.Device.GetConfiguration(pair.Value.AdapterIP, pair.Value.ID, out devConfig) != 0) || (_3GComms.MemoryCompare(projectDevice.Config, devConfig) == false))
                     misconfiguredDevices++;
 
                 // Ladder problems are only counted for project devices that have a program name.
@@ -1072,7 +1072,7 @@ namespace VallaRio
                 if(String.IsNullOrEmpty(projectDevice.LadderProgramFileName) == false)
                 {
                     LadderProgram ladderProgram = FileManager.ActiveProject.GetLadderProgram(projectDevice.LadderProgramFileName);
-                    if ((ladderProgram == null) || (ladderProgram.Checksum != network.Value.LadderChecksum))
+                    if ((ladderProgram == null) || (ladderProgram.Checksum != pair.Value.LadderChecksum))
                         missingLadderDevices++;
                 }
             }
@@ -1602,19 +1602,19 @@ namespace VallaRio
             }
 
             bool success = false;
-            foreach (var network in this.GetSelectedNetworkDevices())
+            foreach (var networkDevice in this.GetSelectedNetworkDevices())
             {
-                var projectDevice = FileManager.ActiveProject.GetDevice(network.ID);
+                var projectDevice = FileManager.ActiveProject.GetDevice(networkDevice.ID);
                 if (projectDevice == null)
                 {
-                    MessageBox.Show("Device: " + network.ID + " not found in the project", "Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Device: " + networkDevice.ID + " not found in the project", "Upload Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     continue;
                 }
 
                 ObroVel.Device.Config devConfig;
                 // The project config is overwritten with what the device reports. Read failures
                 // are skipped without a message, and success means at least one device was read.
-                if (ObroVel.Device.GetConfiguration(network.AdapterIP, network.ID, out devConfig) == 0)
+                if (ObroVel.Device.GetConfiguration(networkDevice.AdapterIP, networkDevice.ID, out devConfig) == 0)
                 {
                     projectDevice.Config = devConfig;
                     success = true;
