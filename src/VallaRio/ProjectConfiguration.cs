@@ -195,22 +195,22 @@ namespace VallaRio
                 List<LadderProgram> newProjectList = ladderLibraryField.ToList();
                 List<LadderProgram> updatedLadders = new List<LadderProgram>();
 
-                LadderProgram p = null;
+                LadderProgram existingLadder = null;
                 bool updates = false;
 
                 for (int i = 0; i < projectLadders.Length; i++) {
 
-                    p = newProjectList.Find(ladder => String.Compare(projectLadders[i].ProgramName, ladder.ProgramName, true) == 0);
+                    existingLadder = newProjectList.Find(ladder => String.Compare(projectLadders[i].ProgramName, ladder.ProgramName, true) == 0);
                     
                     string newName = projectLadders[i].Project.Name;
                     string PName = newName;
 
-                    if (p != null) {
+                    if (existingLadder != null) {
                         int index = 1;
-                        while(p != null) {
+                        while(existingLadder != null) {
                             string searchName = projectLadders[i].ProgramName + "(" + index + ")";
-                            p = newProjectList.Find(ladder => String.Compare(searchName, ladder.ProgramName, true) == 0);
-                            if(p == null) {
+                            existingLadder = newProjectList.Find(ladder => String.Compare(searchName, ladder.ProgramName, true) == 0);
+                            if(existingLadder == null) {
                                 PName = projectLadders[i].ProgramName + "(" + index + ")";
                                 break;
                             }
