@@ -228,9 +228,9 @@ namespace VallaRio
                             catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                             IPEndPoint s3GEndPoint = (IPEndPoint)DevAddr;
                             //byte or ID of the device
-                            byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
-                            msgGeneric tempGP = new msgGeneric();
-                            if (Disect_RxGenericPacket(RxBytes, FWUPG_IPFW_INFO, ref tempGP))
+                            byte deviceID = s3GEndPoint.Address.GetAddressBytes()[3];
+                            msgGeneric deviceInfoMessage = new msgGeneric();
+                            if (Disect_RxGenericPacket(RxBytes, FWUPG_IPFW_INFO, ref deviceInfoMessage))
                             {
                                 // This writes into the mask object held in the tuple, which is the
                                 // same IPAddress instance returned by GetNetworkAdapters for this
@@ -238,9 +238,9 @@ namespace VallaRio
                                 s3GSocketBundle.Item3.Address = (IPAddress.Parse("255.255.255.0")).Address;
                                 if ((s3GEndPoint.Address.Address & s3GSocketBundle.Item3.Address) == (s3GSocketBundle.Item2.Address & s3GSocketBundle.Item3.Address))
                                 {
-                                    NetworkDevice newDevice = new NetworkDevice(((IPEndPoint)s3GSocketBundle.Item1.LocalEndPoint).Address, devIP, tempGP);
-                                    if (!networkDevices.ContainsKey(devIP))
-                                        networkDevices.Add(devIP, newDevice);
+                                    NetworkDevice newDevice = new NetworkDevice(((IPEndPoint)s3GSocketBundle.Item1.LocalEndPoint).Address, deviceID, deviceInfoMessage);
+                                    if (!networkDevices.ContainsKey(deviceID))
+                                        networkDevices.Add(deviceID, newDevice);
                                 }
                             }
                         }
@@ -295,19 +295,19 @@ namespace VallaRio
                     catch (SocketException ex) { Console.WriteLine(ex.Message); continue; }
                     IPEndPoint s3GEndPoint = (IPEndPoint)devAddr;
                     //ID of the device
-                    byte devIP = s3GEndPoint.Address.GetAddressBytes()[3];
-                    msgGeneric tempGP = new msgGeneric();
-                    if (Disect_RxGenericPacket(rxBytes, FWUPG_IPFW_INFO, ref tempGP))
+                    byte deviceID = s3GEndPoint.Address.GetAddressBytes()[3];
+                    msgGeneric deviceInfoMessage = new msgGeneric();
+                    if (Disect_RxGenericPacket(rxBytes, FWUPG_IPFW_INFO, ref deviceInfoMessage))
                     {
                         // Only the first reply from a given device is kept. The loop below ends as
                         // soon as one device is recorded, or when the time runs out.
-                        if (!networkDevices.ContainsKey(devIP))
+                        if (!networkDevices.ContainsKey(deviceID))
                         {
                             // The device is recorded under the address that was asked for, not the
                             // address the reply came from.
-                            NetworkDevice newDevice = new NetworkDevice(deviceIP, devIP, tempGP);
+                            NetworkDevice newDevice = new NetworkDevice(deviceIP, deviceID, deviceInfoMessage);
                             newDevice.AdapterIP = netIP;
-                            networkDevices.Add(devIP, newDevice);
+                            networkDevices.Add(deviceID, newDevice);
                         }
                     }
                 }
@@ -480,14 +480,14 @@ namespace VallaRio
                 #region setup progname
                 // Size, data counts and checksum are all in 16-bit words. For example, a 2048-byte
                 // payload is sent as 1024 words.
-                uint progNameSize = (uint)programBuffer.Length / sizeof(ushort);
+                uint programWordCount = (uint)programBuffer.Length / sizeof(ushort);
                 //Send firmware programming request for all devices on the network
                 byte[] s3GTxBuffer = StructureToByteArray(new msgGeneric()
                 {
                     MsgSign = OBROVEL_MSG_SIGN,
                     MsgType = FWUPG_START | (broadcastProgram ? NO_RESPONSE_MSG : 0),
                     dwArg1 = customDeviceProfile.ProgramKey,
-                    dwArg2 = progNameSize,
+                    dwArg2 = programWordCount,
                     dwArg3 = (uint)checksum,
                     dwArg4 = progSessID
                 });
@@ -912,7 +912,7 @@ namespace VallaRio
                     errorCode = 0;
                     // This is a fixed maximum transfer size. The whole buffer is decoded,
                     // including any unused trailing zero bytes.
-                    byte[] fileBuffer = new byte[131122];
+                    byte[] fileBuffer = new byte[ObroVel.Comms.PROG_BFR_SZ];
                     errorCode = ObroVel.Device.s3gUploadFile(fileBuffer);
                     fileContents = Encoding.UTF8.GetString(fileBuffer);
                     // This returned code is treated as a failed transfer. Any other code goes on
@@ -991,7 +991,7 @@ namespace VallaRio
                 {
                     string fileContents = "";
                     errorCode = 0;
-                    byte[] fileBuffer = new byte[131122];
+                    byte[] fileBuffer = new byte[ObroVel.Comms.PROG_BFR_SZ];
                     errorCode = ObroVel.Device.s3gUploadFile(fileBuffer);
                     fileContents = Encoding.UTF8.GetString(fileBuffer);
                     if (errorCode == 0x4E20)
@@ -1201,10 +1201,10 @@ namespace VallaRio
                 // Completed devices plus the fraction of the current transfer, both divided by the
                 // number of queued devices.
                 actionProgress = currentDownloadCount / totalDownloadCount;
-                float c = ObroVel.Device.s3gGetFileTransmitProgress() / 100.0f;
-                if (c >= 0)
+                float transferProgress = ObroVel.Device.s3gGetFileTransmitProgress() / 100.0f;
+                if (transferProgress >= 0)
                 {
-                    actionProgress += c / totalDownloadCount;
+                    actionProgress += transferProgress / totalDownloadCount;
                 }
                 if (!fileTransferring)
                 {
@@ -1546,7 +1546,7 @@ namespace VallaRio
                         else if (errorMsg.MsgType == (REPLY_MSG_TYPE | ERROR_MSG_TYPE | MsgCode))
                         {
                             // error response
-                            errorCode = (uint)errorMsg.ErrorCode;
+                            errorCode = errorMsg.ErrorCode;
                             return -1; //error on expected port
                         }
                     }
@@ -1726,7 +1726,7 @@ namespace VallaRio
             public uint dwArg2;
             public uint dwArg3;
             public uint dwArg4;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public Byte[] bArg;
         };
 
@@ -1759,11 +1759,11 @@ namespace VallaRio
         {
             public UInt32 IP_Msg_Sign;
             public UInt32 MsgType;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public uint[] iArg;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public float[] fArg;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)8)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
             public Byte[] bArg;
         };
 
@@ -1798,9 +1798,9 @@ namespace VallaRio
         {
             // The structures are compared by their marshalled bytes, so array fields are compared
             // by content, not by reference.
-            byte[] struggle1 = _3GComms.StructureToByteArray(arg1);
-            byte[] struggle2 = _3GComms.StructureToByteArray(arg2);
-            return struggle1.SequenceEqual(struggle2);
+            byte[] bytes1 = _3GComms.StructureToByteArray(arg1);
+            byte[] bytes2 = _3GComms.StructureToByteArray(arg2);
+            return bytes1.SequenceEqual(bytes2);
         }
 
         /// <summary>
