@@ -21,15 +21,15 @@ namespace ObroVel
 
         public int Compare(object x, object y)
         {
-            string text1 = ((ListViewItem)x).SubItems[col].Text;
-            string text2 = ((ListViewItem)y).SubItems[col].Text;
+            string xText = ((ListViewItem)x).SubItems[col].Text;
+            string yText = ((ListViewItem)y).SubItems[col].Text;
             int result;
             if (col == 0)
-                result = String.Compare(text1, text2);
+                result = String.Compare(xText, yText);
             else
             {
                 NumberStyles style = (col == 1) ? NumberStyles.HexNumber : NumberStyles.Integer;
-                result = long.Parse(text1, style).CompareTo(long.Parse(text2, style));
+                result = long.Parse(xText, style).CompareTo(long.Parse(yText, style));
             }
             return asc ? result : -result;
         }
