@@ -638,9 +638,9 @@ namespace ObroVel
 				if (socket == null)
 					return S3G_ERROR_DEVICE_OFFLINE;
 				Comms.msgCmd request = new Comms.msgCmd();
-				request.MsgSign = 0xAA4321BB;
+				request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				request.MsgType = (uint)(run ? Comms.MSGTYPE.FWUPG_LADDER_RUN : Comms.MSGTYPE.FWUPG_LADDER_STOP);
-				Comms.SendMessage(socket, request, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage(socket, request, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 			}
 			return S3G_ERROR_NONE;
 		}
@@ -724,11 +724,11 @@ namespace ObroVel
 				Comms.msgCmd request = new Comms.msgCmd();
 				Comms.msgDeviceInfo response = new Comms.msgDeviceInfo();
 				deviceSpecs = HWInfo.Default;
-				request.MsgSign = 0xAA4321BB;
+				request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				request.MsgType = (uint)Comms.MSGTYPE.GET_HARDWARE_INFO;
 				request.ErrorCode = 0;
 
-				Comms.SendMessage (socket, request, new IPEndPoint (deviceIP, 21630));
+				Comms.SendMessage (socket, request, new IPEndPoint (deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount = Comms.GetResponse(socket, ref response, (uint)Comms.MSGTYPE.GET_HARDWARE_INFO, 1000, out errorCode);
 				if (packetCount < 0)
 				{
@@ -748,7 +748,7 @@ namespace ObroVel
 			{
 				using (Socket socket = Comms.CreateObroVelSocket(pCurrentSession.AdapterIP, 0)){
 					Comms.msgCmd request = new Comms.msgCmd();
-					request.MsgSign = 0xAA4321BB;
+					request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 					request.MsgType = (uint)Comms.MSGTYPE.FWUPG_RUNTIME_CLEAR;
 					request.ErrorCode = 0x57399375;
 					
@@ -764,11 +764,11 @@ namespace ObroVel
 			{
 				Comms.msgGenericEx response = new Comms.msgGenericEx();
 				
-				response.MsgSign = 0xAA4321BB;
+				response.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				response.MsgType = (uint)Comms.MSGTYPE.FWUPG_DEVICE_CONFIG;
 				int packetCount = 0;
 				int errorCode = 0;
-				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount = Comms.GetResponse (socket, ref response, (uint)Comms.MSGTYPE.FWUPG_DEVICE_CONFIG, 1000, out errorCode);
 				if (packetCount == -2)
 					return S3G_ERROR_DEVICE_OFFLINE;
@@ -802,11 +802,11 @@ namespace ObroVel
 		}
 
 		public static int s3gSetDeviceConfig (IPAddress networkAdapter, IPAddress deviceIP, Config deviceConfig) {
-			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, 21630)) {
+			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, Comms.OBROVEL_LISTENING_PORT)) {
 				byte deviceIpAddr = (byte)((deviceConfig.NetworkIP >> 24) & 0xFF);
 				deviceConfig.NetworkIP = (uint)(((deviceConfig.NetworkIP & 0xffffff) | (deviceIpAddr << 24)) & 0xFFFFFFFF);
 				Comms.msgGenericEx response = new Comms.msgGenericEx();
-				response.MsgSign = 0xAA4321BB;
+				response.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				response.MsgType = (uint)Comms.MSGTYPE.FWUPG_SET_DEVICE_CONFIG;
 				response.iArg[0] |= deviceConfig.UpstreamID;
 				response.iArg[0] |= (uint)deviceConfig.DownstreamID << 8;
@@ -821,7 +821,7 @@ namespace ObroVel
 				response.iArg[5] = deviceConfig.ModeParameters;
 				int packetCount = 0;
 				int errorCode = 0;
-				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount =Comms.GetResponse (socket, ref response, (uint)Comms.MSGTYPE.FWUPG_SET_DEVICE_CONFIG, 1000, out errorCode);
 				if (packetCount == -2)
 					return S3G_ERROR_DEVICE_OFFLINE;
