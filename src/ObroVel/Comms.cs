@@ -427,7 +427,7 @@ namespace ObroVel
                 if (pSocket == null) return;
                 pSocket.EnableBroadcast = true;
 
-                IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterIP), (int)OBROVEL_LISTENING_PORT);
+                IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterIP), OBROVEL_LISTENING_PORT);
                 // The adapter's own address bytes, packed in network byte order into a uint, are
                 // what is sent as dwArg2.
                 uint subnetMask = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
@@ -435,7 +435,7 @@ namespace ObroVel
                 Byte[] TxBytes = StructureToByteArray(new Comms.msgGeneric()
                 {
                     MsgSign = Comms.OBROVEL_MSG_SIGN,
-                    MsgType = (uint)Comms.FWUPG_NEW_IP_ADDR,
+                    MsgType = Comms.FWUPG_NEW_IP_ADDR,
                     dwArg1 = 0xFFAACC55,
                     dwArg2 = subnetMask
                 });
@@ -480,7 +480,7 @@ namespace ObroVel
                     {
                         pSocket.EnableBroadcast = true;
 
-                        IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterList[i]), (int)OBROVEL_LISTENING_PORT);
+                        IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterList[i]), OBROVEL_LISTENING_PORT);
 
                         //Send broadcast msg
                         Byte[] TxBytes = StructureToByteArray(new Comms.msgCmd()
@@ -583,7 +583,7 @@ namespace ObroVel
 
                 // Send query to expected IP address
                 Byte[] TxBytes = StructureToByteArray(cmdMessage);
-                IPEndPoint DevEP = new IPEndPoint(deviceIP, (int)OBROVEL_LISTENING_PORT);
+                IPEndPoint DevEP = new IPEndPoint(deviceIP, OBROVEL_LISTENING_PORT);
 
                 try
                 {
@@ -811,7 +811,7 @@ namespace ObroVel
                     new Comms.msgGeneric()
                     {
                         MsgSign = Comms.OBROVEL_MSG_SIGN,
-                        MsgType = (uint)(Comms.FWUPG_START | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0)),
+                        MsgType = Comms.FWUPG_START | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0),
                         dwArg1 = BLSign.Length > 0 ? 
                                     Convert.ToUInt32(BLSign.ToString(), 16) : currentProfile.ProgramKey,
                         dwArg2 = (uint)ProgramBuffer.Length / 2,
@@ -834,14 +834,14 @@ namespace ObroVel
                 pSocket = Comms.CreateObroVelSocket(adapterIP, 0);
                 // Broadcast start is not acknowledged, so errCode is forced to 0.
                 if (broadcastProgram){
-                    RemoteEP = new IPEndPoint(broadcastIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    RemoteEP = new IPEndPoint(broadcastIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.EnableBroadcast = true;
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                     errCode = 0;
                 }
                 else
                 {
-                    RemoteEP = new IPEndPoint(devices[0].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    RemoteEP = new IPEndPoint(devices[0].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     retryCount = 3;
                     while (retryCount-- > 0)
                     {
@@ -883,7 +883,7 @@ namespace ObroVel
                     if (wordBufferSize == MAX_PROG_WORDS || j == remainingWordsToProgram - 1)
                     {
                         txMsg.MsgSign = Comms.OBROVEL_MSG_SIGN;
-                        txMsg.MsgType = (uint)(Comms.FWUPG_DATA_CONT | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0));
+                        txMsg.MsgType = Comms.FWUPG_DATA_CONT | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0);
                         txMsg.BfrWordSize = wordBufferSize;
                         txMsg.MsgCntr = msgCntr++;
                         wordBufferSize = 0;
@@ -932,7 +932,7 @@ namespace ObroVel
                 float.TryParse(firmwareVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fwReading);
 
                 cmdMessage.MsgSign = OBROVEL_MSG_SIGN;
-                cmdMessage.MsgType = (uint)(Comms.FWUPG_DATA_END | (broadcastProgram ? Comms.DELAYED_RESPONSE_MSG : 0));
+                cmdMessage.MsgType = Comms.FWUPG_DATA_END | (broadcastProgram ? Comms.DELAYED_RESPONSE_MSG : 0);
                 // Version "1.23" becomes (1<<8)|23 = 0x117. An unparsable version sends 0.
                 cmdMessage.ErrorCode = (UInt32)(((int)fwReading << 8) | (int)Math.Round(fwReading * 100) % 100);
                 TxMsgBytes = Comms.StructureToByteArray(cmdMessage);
@@ -1091,7 +1091,7 @@ namespace ObroVel
             {
                 // The endpoint starts with the adapter address; its address is replaced for each
                 // device before sending.
-                var RemoteEP = new IPEndPoint(adapterIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                var RemoteEP = new IPEndPoint(adapterIP, Comms.OBROVEL_LISTENING_PORT);
                 float estimatedTime = 5000 + 10 * networkDevices.Count;
                 int dummy = 0;
 
@@ -1590,7 +1590,7 @@ namespace ObroVel
                 //Send a reset to all devices
                 for (int i = 0; i < devices.Count; i++)
                 {
-                    IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                     Thread.Sleep(1);
                 }
@@ -1606,7 +1606,7 @@ namespace ObroVel
 
                     for (int i = 0; i < devices.Count; i++)
                     {
-                        IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                        IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                         // Sent on pSocket, not headlessSocket.
                         pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                         Thread.Sleep(1);
@@ -1640,7 +1640,7 @@ namespace ObroVel
 
             msgCmd txCmdMessage = new msgCmd();
             txCmdMessage.MsgSign = OBROVEL_MSG_SIGN;
-            txCmdMessage.MsgType = (uint)(FWUPG_REBOOT | (singleDevice?0: Comms.NO_RESPONSE_MSG));
+            txCmdMessage.MsgType = FWUPG_REBOOT | (singleDevice?0: Comms.NO_RESPONSE_MSG);
             txCmdMessage.ErrorCode = FW_REBOOT_KEY;
             
             Byte[] TxMsgBytes = Comms.StructureToByteArray(txCmdMessage);
@@ -1650,7 +1650,7 @@ namespace ObroVel
             {
                 foreach(var device in devices)
                 {
-                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
                     if (singleDevice)
                     {
@@ -1691,7 +1691,7 @@ namespace ObroVel
 
                 foreach(var device in devices)
                 {
-                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
                 }
             
@@ -1722,7 +1722,7 @@ namespace ObroVel
 
             using (Socket pSocket = Comms.CreateObroVelSocket(device.AdapterIP, 0))
             {
-                IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                 pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
 
                 // config is replaced only when the device replies; on a NACK (-1) or timeout (-2)
@@ -1869,7 +1869,7 @@ namespace ObroVel
 
         static public IPEndPoint GetEndPoint(IPAddress address)
         {
-            return new IPEndPoint(address, (int)OBROVEL_LISTENING_PORT);
+            return new IPEndPoint(address, OBROVEL_LISTENING_PORT);
         }
 
         //	Generate checksum of firmware code before programming into
