@@ -174,7 +174,7 @@ namespace ObroVel
 
             // Receive buffer for the raw image; every block is bounds-checked against its length
             // before it is copied.
-            byte[] compFileBuffer = new byte[131122];
+            byte[] compFileBuffer = new byte[Comms.PROG_BFR_SZ];
 
             fileTransferProgress = 0;
             do

@@ -118,9 +118,9 @@ namespace ObroVel
 			public uint dateTime;
 			public uint key;
 			public uint xmlOffset;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 131122)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)Comms.PROG_BFR_SZ)]
 			public byte[] buffer;
-			public static FirmwareProgram Empty { get { return new FirmwareProgram { buffer = new byte[131122] }; }}
+			public static FirmwareProgram Empty { get { return new FirmwareProgram { buffer = new byte[Comms.PROG_BFR_SZ] }; }}
 		}
 		
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -565,11 +565,11 @@ namespace ObroVel
 		
 		private static int FormatDownloadBuffer (ref FirmwareProgram program, string sourceCode) {
 			
-			if (program.size == 0 || program.size >= 131122)
+			if (program.size == 0 || program.size >= Comms.PROG_BFR_SZ)
 				return S3G_ERROR_PROGRAM_LOAD;
 
 			// Padding - alignment
-			for (uint i = program.size; i < 131122; ++i)
+			for (uint i = program.size; i < Comms.PROG_BFR_SZ; ++i)
 				program.buffer[i] = (byte)0;
 			program.buffer[program.size++] = 0xFF;
 			if ((program.size&1) != 0)
