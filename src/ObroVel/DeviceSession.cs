@@ -121,10 +121,10 @@ namespace ObroVel
 
             Comms.msgCmd msg = new Comms.msgCmd();
             msg.MsgSign = CmdSignature;
-            msg.MsgType = 0x9091;
+            msg.MsgType = Comms.FWUPG_IPFW_INFO;
 
             Comms.SendMessage(pEventSocket, msg, DeviceEndPoint);
-            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, 0x9091, 2000, out bytesRead);
+            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, Comms.FWUPG_IPFW_INFO, 2000, out bytesRead);
             // handle device response
             if (deviceResponse < 0)
             {
