@@ -430,14 +430,14 @@ namespace ObroVel
                 IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterIP), OBROVEL_LISTENING_PORT);
                 // The adapter's own address bytes, packed in network byte order into a uint, are
                 // what is sent as dwArg2.
-                uint subnetMask = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
+                uint adapterAddress = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
 
                 Byte[] TxBytes = StructureToByteArray(new Comms.msgGeneric()
                 {
                     MsgSign = Comms.OBROVEL_MSG_SIGN,
                     MsgType = Comms.FWUPG_NEW_IP_ADDR,
                     dwArg1 = 0xFFAACC55,
-                    dwArg2 = subnetMask
+                    dwArg2 = adapterAddress
                 });
                 
                 pSocket.SendTo(TxBytes, TxBytes.Length, SocketFlags.None, BroadcastEP);
