@@ -469,7 +469,7 @@ namespace ObroVel
 
             networkDevices.Clear();
 
-            System.Action action1 = () => {
+            System.Action action = () => {
                 List<Socket> sockets = new List<Socket>();
 
                 for (int i = 0; i < adapterList.Length; i++)
@@ -556,7 +556,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Scanning Available Networks ...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Scanning Available Networks ...");
             // Reset after the dialog closes so later operations are not refused.
             actionProgress = 0.0f;
         }
@@ -669,7 +669,7 @@ namespace ObroVel
 
             var incompatDevices = new List<int>();
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 DeviceProfile currentProfile = null;
 
@@ -1014,7 +1014,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Programming devices...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Programming devices...");
             actionProgress = 0.0f;
             // A broadcast run always rescans, since some devices may have been updated even when
             // the run reports an error.
@@ -1087,7 +1087,7 @@ namespace ObroVel
 
             var adapterIP = networkDevices[0].AdapterIP;
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 // The endpoint starts with the adapter address; its address is replaced for each
                 // device before sending.
@@ -1124,7 +1124,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Performing Factory Reset...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Performing Factory Reset...");
 
             // Runs after the dialog returns, when failedDevices has been filled in by the action.
             if (string.IsNullOrEmpty(failedDevices))
@@ -1156,7 +1156,7 @@ namespace ObroVel
             bool fileTransferring = true;
             float currentDownloadCount = 0;
 
-            System.Action action1 =  () =>
+            System.Action action =  () =>
             {
                 foreach (var device in networkDevices)
                 {
@@ -1193,7 +1193,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Downloading Config to Devices...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Downloading Config to Devices...");
 
             if (string.IsNullOrEmpty(downloadFailures))
             {
@@ -1223,7 +1223,7 @@ namespace ObroVel
             bool fileTransferring = true;
 
             TelvoTix_Project project = null;
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 var hwInfo = new Device.HWInfo();
                 
@@ -1282,7 +1282,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Uploading Ladder Program...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Uploading Ladder Program...");
 
             if (errorCode != 0)
             {
@@ -1305,7 +1305,7 @@ namespace ObroVel
             int errorCode = 0;
             bool fileTransferring = true;
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 var hwInfo = new Device.HWInfo();
                 errorCode = Device.s3gConnect(networkDevice.AdapterIP, networkDevice.DeviceIP, 100, ref hwInfo);
@@ -1374,7 +1374,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Uploading Ladder Program...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Uploading Ladder Program...");
 
             if (errorCode != 0)
             {
@@ -1407,7 +1407,7 @@ namespace ObroVel
 
             List<TelvoTix.DebugLocator> logMessages = new List<TelvoTix.DebugLocator>();
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 Dictionary<uint, List<NetworkDevice>> devices = new Dictionary<uint, List<NetworkDevice>>();
 
@@ -1544,7 +1544,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Downloading Ladder Programs...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Downloading Ladder Programs...");
 
             if (logMessages.Count == 0)
             {
