@@ -1431,7 +1431,7 @@ namespace ObroVel
 
                 foreach (var pair in devices)
                 {
-                    Dictionary<string, HashSet<NetworkDevice>> list = new Dictionary<string, HashSet<NetworkDevice>>();
+                    Dictionary<string, HashSet<NetworkDevice>> devicesByProgram = new Dictionary<string, HashSet<NetworkDevice>>();
                     foreach (var device in pair.Value)
                     {
                         var xmlDevice = project.GetDevice(device.ID);
@@ -1441,9 +1441,9 @@ namespace ObroVel
                             // With unsyncedOnly, devices set to remote IO are skipped.
                             if (unsyncedOnly && xmlDevice.Config.RemoteIO == true) continue;
 
-                            if (list.ContainsKey(xmlDevice.LadderProgramFileName))
+                            if (devicesByProgram.ContainsKey(xmlDevice.LadderProgramFileName))
                             {
-                                list[xmlDevice.LadderProgramFileName].Add(device);
+                                devicesByProgram[xmlDevice.LadderProgramFileName].Add(device);
                                 totalDownloadCount++;
                             }
                             else
@@ -1460,16 +1460,16 @@ namespace ObroVel
 
                                 // Grouped by the program's own name, which can differ from the
                                 // file name used for the lookup above.
-                                if (!list.ContainsKey(ladderProgram.ProgramName))
-                                    list.Add(ladderProgram.ProgramName, new HashSet<NetworkDevice>());
+                                if (!devicesByProgram.ContainsKey(ladderProgram.ProgramName))
+                                    devicesByProgram.Add(ladderProgram.ProgramName, new HashSet<NetworkDevice>());
 
-                                list[ladderProgram.ProgramName].Add(device);
+                                devicesByProgram[ladderProgram.ProgramName].Add(device);
                                 totalDownloadCount++;
                             }
                         }
                     }
 
-                    foreach (var kvp in list)
+                    foreach (var kvp in devicesByProgram)
                     {
                         var ladderProgram = project.GetLadderProgram(kvp.Key);
                         
@@ -1509,19 +1509,19 @@ namespace ObroVel
                             var hwInfo = new Device.HWInfo();
                             // The flash step acts on the connection opened by s3gConnect, so it
                             // must come after a successful connect and before the disconnect.
-                            int temp = Device.s3gConnect(device.AdapterIP, device.DeviceIP, 100, ref hwInfo);
-                            if(temp == 0)
+                            int errorCode = Device.s3gConnect(device.AdapterIP, device.DeviceIP, 100, ref hwInfo);
+                            if(errorCode == 0)
                             {
-                                temp = Device.s3gProgramFlash();
+                                errorCode = Device.s3gProgramFlash();
                             }
-                            if (temp == 0)
+                            if (errorCode == 0)
                             {
                                 SetDeviceRunMode(device, true);
                             }
                             Device.s3gDisconnect();
-                            if(temp != 0)
+                            if(errorCode != 0)
                             {
-                                logMessages.Add(new TelvoTix.DebugLocator(CompileMsg.ERROR, "Device[" + device.DeviceIP.ToString() + "] download failed. Error code: "+temp));
+                                logMessages.Add(new TelvoTix.DebugLocator(CompileMsg.ERROR, "Device[" + device.DeviceIP.ToString() + "] download failed. Error code: "+errorCode));
                             }
 
                             currentDownloadCount++;
