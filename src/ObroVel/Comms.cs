@@ -1778,7 +1778,7 @@ namespace ObroVel
             EndPoint DevAddr = new IPEndPoint(0, 0);
 
             errorCode = 0;
-            int Try = 0;
+            int sleepTimeMS = 0;
             while (true)
             {
                 try
@@ -1807,13 +1807,13 @@ namespace ObroVel
                     Console.WriteLine(e);
                 }
                 // Back-off starts at 0 ms and grows by 2 ms up to 20 ms, so early polls are fast.
-                Thread.Sleep(Try);
+                Thread.Sleep(sleepTimeMS);
                 //Wait this long
-                waitMS -= Try;
+                waitMS -= sleepTimeMS;
                 if (waitMS <= 0) { errorCode = ERROR_NO_RESPONSE; return -2; }//Attempt failed
 
-                if (Try < 20)
-                    Try += 2;
+                if (sleepTimeMS < 20)
+                    sleepTimeMS += 2;
             }
         }
 
