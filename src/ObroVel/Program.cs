@@ -588,9 +588,9 @@ namespace ObroVel
 
 			uint s1 = 1;
 			uint s2 = 0;
-			foreach(char compressedChar in sourceCode)
+			foreach(char sourceChar in sourceCode)
 			{
-				s1 = (s1 + compressedChar) % 65521;
+				s1 = (s1 + sourceChar) % 65521;
 				s2 = (s2 + s1) % 65521;
 			}
 			
