@@ -397,20 +397,20 @@ namespace ObroVel
 			}
 		}
 		#endregion
-		public static int GetConfiguration (IPAddress adapterIP, uint deviceIP, out Config config, bool displayErrors = true) {
+		public static int GetConfiguration (IPAddress adapterIP, uint deviceID, out Config config, bool displayErrors = true) {
 			config = new Config();
 			uint adapterNetworkIP = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
 			NetworkDevice device;
-			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceID, out device))
 				return S3G_ERROR_DOWNLOAD;
 			int errorCode = s3gGetDeviceConfig(adapterIP, device.DeviceIP, ref config);
 			if (displayErrors && errorCode != 0)
 				IDE.NotifyUser(NotifyType.ERROR_MISC, string.Format("Failed to retrieve device configuration.\n\nDeviceIP: " + device.DeviceIP + "\nNetwork Adapter: " + adapterIP + "\nError Code: {0:x}", errorCode));
 			return errorCode;
 		}
-		public static bool SetConfiguration (IPAddress adapterIP, uint deviceIP, Config config) {
+		public static bool SetConfiguration (IPAddress adapterIP, uint deviceID, Config config) {
 			NetworkDevice device;
-			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceID, out device))
 			{
 				string msg = string.Format("Could not configure ObroVel Device.\n\nError:{0:x}", 43770);
 				IDE.NotifyUser(NotifyType.ERROR_MISC, msg);
