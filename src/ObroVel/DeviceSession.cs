@@ -30,7 +30,7 @@ namespace ObroVel
         private const uint CmdUploadFWComplete = 0x9099;
         private const uint WriteFlashRange = 0x20161201;
         /// <summary>
-        /// Return codes sit at 10000 and 20000, above the small codes passed back from bytesRead,
+        /// Return codes sit at 10000 and 20000, above the small codes passed back from deviceError,
         /// so callers can tell the sources apart.
         /// </summary>
         private const int DeviceEchoFailure = 10000;
@@ -116,7 +116,7 @@ namespace ObroVel
 
             PollRate = devicePollRate;
 
-            int bytesRead = 0;
+            int deviceError = 0;
             int deviceResponse = 0;
 
             Comms.msgCmd msg = new Comms.msgCmd();
@@ -124,13 +124,13 @@ namespace ObroVel
             msg.MsgType = Comms.FWUPG_IPFW_INFO;
 
             Comms.SendMessage(pEventSocket, msg, DeviceEndPoint);
-            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, Comms.FWUPG_IPFW_INFO, 2000, out bytesRead);
+            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, Comms.FWUPG_IPFW_INFO, 2000, out deviceError);
             // handle device response
             if (deviceResponse < 0)
             {
-                // A negative response leaves the error code in bytesRead; -2 means no echo, which
+                // A negative response leaves the error code in deviceError; -2 means no echo, which
                 // is reported as DeviceEchoFailure.
-                errorCode = bytesRead;
+                errorCode = deviceError;
 
                 if (deviceResponse == -2)
                     errorCode = DeviceEchoFailure;
@@ -442,14 +442,14 @@ namespace ObroVel
             Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
 
             int deviceResponse = 0;
-            int bytesRead = 0;
+            int deviceError = 0;
 
-            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFirmware, 1000, out bytesRead);
+            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFirmware, 1000, out deviceError);
 
             if (deviceResponse < 0) // Error from GetResponse indicates that the handshake timed out.
             {
                 if (deviceResponse == -1)
-                    return bytesRead; // Return error code (cast to int).
+                    return deviceError; // Return error code (cast to int).
                 else
                     return DeviceEchoFailure;
             }
@@ -491,7 +491,7 @@ namespace ObroVel
                         Thread.Sleep(10);
                     }
 
-                    deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWBlock, 2000, out bytesRead);
+                    deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWBlock, 2000, out deviceError);
 
                     if (deviceResponse < 0)
                         break;
@@ -511,13 +511,13 @@ namespace ObroVel
                 msgUpload.dwArg1 = pProgram.xmlOffset;
 
                 Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
-                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWComplete, 2000, out bytesRead);
+                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWComplete, 2000, out deviceError);
             }
 
             if (deviceResponse < 0)
             {
                 if (deviceResponse == -1)
-                    return bytesRead; // Return error code (cast to int).
+                    return deviceError; // Return error code (cast to int).
                 return DeviceEchoFailure;
             }
 
@@ -539,7 +539,7 @@ namespace ObroVel
             // Rounds an odd byte count up to cover the final halfword.
             int bufferSize = (int)Math.Ceiling(pProgram.size / 2.0f);
             var upgBuffer = Comms.ByteArrayToWordArray(pProgram.buffer); // Create buffer for verification.
-            int bytesRead = 0;
+            int deviceError = 0;
             int deviceResponse = 0;
             int i = 0;
             fileTransferProgress = 0.0f;
@@ -554,7 +554,7 @@ namespace ObroVel
 
                 Comms.SendMessage(pEventSocket, verifyMsg, DeviceEndPoint);
 
-                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdReadBuffer, 2000, out bytesRead);
+                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdReadBuffer, 2000, out deviceError);
 
                 if (deviceResponse < 0)
                     break;
