@@ -160,7 +160,7 @@ namespace ObroVel
                 return DeviceEchoFailure;
 
             int deviceResponse = 0;
-            int fileNameIndex = 0;
+            int markerIndex = 0;
             int compSize = 0;
 
             // STEP 1: Download uploadable xml content.
@@ -215,56 +215,56 @@ namespace ObroVel
 
                 // Stops early once the end marker has arrived; the whole buffer is searched again
                 // after every block.
-                fileNameIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("\0@Cr0EnD");
+                markerIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("\0@Cr0EnD");
 
-            } while (fileNameIndex == -1 && offset * 2 < fileSize);
-            // Turns the word offset into bytes; when the marker was not found fileNameIndex is -1,
+            } while (markerIndex == -1 && offset * 2 < fileSize);
+            // Turns the word offset into bytes; when the marker was not found markerIndex is -1,
             // giving offset*2-2.
             offset *= 2;
-            offset += fileNameIndex - 1;
+            offset += markerIndex - 1;
 
             fileTransferProgress = -1;
 
             if (offset > 0)
             {
-                fileNameIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("Z1pSt@Rt");
+                markerIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("Z1pSt@Rt");
 
-                if (fileNameIndex == -1)
+                if (markerIndex == -1)
                 {
                     offset = -1;
                 }
                 else
                 {
                     // Z1p Start
-                    fileNameIndex += 8;
+                    markerIndex += 8;
 
                     // Layout after the start marker: a 4-byte size that includes a 4-byte CRC32,
                     // then 2 checksum bytes, then the compressed data.
-                    if (fileNameIndex + sizeof(int) > compFileBuffer.Length)
+                    if (markerIndex + sizeof(int) > compFileBuffer.Length)
                     {
                         compSize = -1;
                     }
                     else
                     {
-                        compSize = BitConverter.ToInt32(compFileBuffer, fileNameIndex);
+                        compSize = BitConverter.ToInt32(compFileBuffer, markerIndex);
                         compSize -= sizeof(int); //remove crc32 from compressed size
                     }
-                    fileNameIndex += 4;
+                    markerIndex += 4;
 
                     // skip checksum
-                    fileNameIndex += 2;
+                    markerIndex += 2;
 
                     // Protection against overflow
-                    if (compSize < 0 || (long)compSize + fileNameIndex >= compFileBuffer.Length)
+                    if (compSize < 0 || (long)compSize + markerIndex >= compFileBuffer.Length)
                     {
                         offset = -1;
                     }
                     else
                     {
-                        byte[] tmpArray = new byte[compSize];
-                        Array.Copy(compFileBuffer, fileNameIndex, tmpArray, 0, compSize);
+                        byte[] compressedData = new byte[compSize];
+                        Array.Copy(compFileBuffer, markerIndex, compressedData, 0, compSize);
 
-                        var xmlFile = Comms.Decompress(tmpArray);
+                        var xmlFile = Comms.Decompress(compressedData);
 
                         Array.Copy(xmlFile, 0, xmlFileBuffer, 0, xmlFile.Length);
                     }
