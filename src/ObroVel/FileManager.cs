@@ -226,15 +226,15 @@ namespace TelvoTix
 				return true;
 			}
 
-			var cancel = true;
+			var proceed = true;
 			if(OnProjectDisposeStart != null)
 			{
 				// A handler returns true to let the dispose go ahead and false to keep the
 				// project. With no handler, disposal always proceeds.
-				cancel = OnProjectDisposeStart();
+				proceed = OnProjectDisposeStart();
 			}
 
-			if(!cancel)
+			if(!proceed)
 			{
 				return false;
 			}
