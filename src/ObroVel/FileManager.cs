@@ -292,7 +292,7 @@ namespace TelvoTix
 
 				Exception e = null;
 
-				var project0 = TelvoTix.FileManager.LoadXMLText(prog.Code, ref e);
+				var parsedProject = TelvoTix.FileManager.LoadXMLText(prog.Code, ref e);
 
 				// Only exceptions that were actually thrown carry a stack trace, so only those are
 				// reported.
@@ -300,13 +300,13 @@ namespace TelvoTix
 				{
 					IDE.NotifyUser(NotifyType.ERROR_MISC, e);
 				}
-				else if(project0 != null && project0.LadderLibrary.Programs.Length == 1)
+				else if(parsedProject != null && parsedProject.LadderLibrary.Programs.Length == 1)
 				{
 					// A program is compiled and attached only when its text parses to exactly one
 					// program.
-					Compiler.Instance.Compile(project0.LadderLibrary.Programs[0], project0);
+					Compiler.Instance.Compile(parsedProject.LadderLibrary.Programs[0], parsedProject);
 
-					prog.Project = project0;
+					prog.Project = parsedProject;
 				}
 			}
 		}
@@ -356,7 +356,7 @@ namespace TelvoTix
 			var devices = new List<XMLDevice>();
 			foreach(var dev in original.DeviceList)
 			{
-				var ex_ID = dev.Configuration.DeviceID;
+				var deviceID = dev.Configuration.DeviceID;
 
 				var config = new Device.Config();
 
@@ -366,7 +366,7 @@ namespace TelvoTix
 				// "192.168.1" + "." + "20" gives 192.168.1.20. On a little-endian machine that
 				// address is stored as 0x1401A8C0. If parsing fails, the field keeps its default
 				// and the error goes to the debugger log.
-				if(!System.Net.IPAddress.TryParse(dev.Configuration.NetworkIP + "." + ex_ID, out address))
+				if(!System.Net.IPAddress.TryParse(dev.Configuration.NetworkIP + "." + deviceID, out address))
 				{
 					Debugger.WriteError(new DebugLocator(CompileMsg.ERROR, "Failed to obtain Device IP", null, null));
 				}
