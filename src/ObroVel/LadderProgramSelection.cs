@@ -24,41 +24,41 @@ namespace ObroVel
             ladderPrograms = activeProject.LadderLibrary.ToList();
             SelItems = _SelItems;
 
-            List<string> tList = new List<string>();
-            foreach (LadderProgram i in ladderPrograms)
+            List<string> names = new List<string>();
+            foreach (LadderProgram program in ladderPrograms)
             {
-                tList.Add(i.ProgramName);
+                names.Add(program.ProgramName);
             }
 
-            // Swapping whenever tList[i] < tList[j] over the full i and j ranges leaves tList in
+            // Swapping whenever names[i] < names[j] over the full i and j ranges leaves names in
             // ascending String.Compare order.
-            for (int i = 0; i < tList.Count; i++)
+            for (int i = 0; i < names.Count; i++)
             {
-                for (int j = 0; j < tList.Count; j++)
+                for (int j = 0; j < names.Count; j++)
                 {
-                    if (String.Compare(tList[i], tList[j])<0)
+                    if (String.Compare(names[i], names[j])<0)
                     {
-                        string temp = tList[i];
-                        tList[i] = tList[j];
-                        tList[j] = temp;
+                        string temp = names[i];
+                        names[i] = names[j];
+                        names[j] = temp;
                     }
                 }
             }
             // Maps each sorted name back to a program. Duplicate names each resolve to the first
             // program with that name.
-            List<LadderProgram> list2 = new List<LadderProgram>();
-            foreach(string k in tList)
+            List<LadderProgram> sortedPrograms = new List<LadderProgram>();
+            foreach(string name in names)
             {
-                foreach (LadderProgram l in ladderPrograms)
+                foreach (LadderProgram program in ladderPrograms)
                 {
-                    if (k == l.ProgramName)
+                    if (name == program.ProgramName)
                     {
-                        list2.Add(l);
+                        sortedPrograms.Add(program);
                         break;
                     }
                 }
             }
-            ladderPrograms = list2;
+            ladderPrograms = sortedPrograms;
 
             foreach(LadderProgram item in ladderPrograms)
                 ladderprogramList.Items.Add(item);
@@ -86,8 +86,8 @@ namespace ObroVel
             {
                 for (int i = 0; i < FileManager.ActiveProject.DeviceList.Length; i++)
                 {
-                    uint _ip = BitConverter.ToUInt32(IPAddress.Parse(item.Text).GetAddressBytes(), 0);
-                    if (FileManager.ActiveProject.DeviceList[i].Config.NetworkIP == _ip)
+                    uint deviceIP = BitConverter.ToUInt32(IPAddress.Parse(item.Text).GetAddressBytes(), 0);
+                    if (FileManager.ActiveProject.DeviceList[i].Config.NetworkIP == deviceIP)
                     {
                         FileManager.ActiveProject.DeviceList[i].LadderProgramFileName = selectedProg.ProgramName;
                         FileManager.ProjectModified = true;
