@@ -344,7 +344,7 @@ namespace ObroVel
                         {
                             rightRails_Shorts.Add(new CContact(rung, cData));
                         }
-                        else if (cData.ContactType != 4)
+                        else if (cData.ContactType != (byte)EnumContactType.Short_Contact)
                         {
                             onlyShorts = false;
                         }
@@ -370,7 +370,7 @@ namespace ObroVel
                     bool onlyShortsPath = true;
                     for (int a = path.Count - 1; a >= 0; a--)
                     {
-                        if (path[a].contactData.Enabled == false || path[a].contactData.ContactType == 4)
+                        if (path[a].contactData.Enabled == false || path[a].contactData.ContactType == (byte)EnumContactType.Short_Contact)
                         {
                             path.Remove(path[a]);                            
                         }
@@ -715,7 +715,7 @@ namespace ObroVel
                     if (contactData.Enabled == false)
                     {
                         XMLContact shortData = contactData.Copy();
-                        shortData.ContactType = 4;
+                        shortData.ContactType = (byte)EnumContactType.Short_Contact;
                         compiledContact = new CContact(this, shortData);
                     }
                     else
@@ -843,7 +843,7 @@ namespace ObroVel
             public static CContact SetAsShort(XMLContact contactData)
             {
                 XMLContact shortData = contactData.Copy();
-                shortData.ContactType = 4;
+                shortData.ContactType = (byte)EnumContactType.Short_Contact;
 
                 CContact shortContact = new CContact(shortData);
                 return shortContact;
