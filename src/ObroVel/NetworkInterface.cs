@@ -50,10 +50,10 @@ namespace ObroVel
       private T ByteArrayToStructure<T>(byte[] bytearray)
       {
          int len = System.Runtime.InteropServices.Marshal.SizeOf(typeof(T));
-         System.IntPtr i = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
-         System.Runtime.InteropServices.Marshal.Copy(bytearray, 0, i, len);
-         T temp = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(i, typeof(T));
-         System.Runtime.InteropServices.Marshal.FreeHGlobal(i);
+         System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(len);
+         System.Runtime.InteropServices.Marshal.Copy(bytearray, 0, ptr, len);
+         T temp = (T)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(T));
+         System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
          return temp;
       }   
 
