@@ -494,7 +494,7 @@ namespace ObroVel
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nLadder Checksum Mismatch");
 				else if (errorCode == S3G_ERROR_NONE)
 					IDE.NotifyUser(NotifyType.INFO_MISC, new Exception("Ladder Download Success.\nFilename: " + Path.GetFileName(project.FilePath) + "\nChecksum: " + string.Format("{0:x}", ladderProgram.Checksum).ToUpper()));
-				else if (errorCode == 200)
+				else if (errorCode == Comms.ERROR_NO_ARM_ENABLE)
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nDevice missing activation: Arm Enable");
 				else
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nError Code: " + errorCode);
