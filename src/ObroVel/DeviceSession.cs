@@ -181,7 +181,7 @@ namespace ObroVel
             {
                 // Offset and length are counted in 16-bit words: 256 words per request, 512 bytes.
                 msgUpload.dwArg1 = (uint)offset;
-                msgUpload.dwArg2 = 256;
+                msgUpload.dwArg2 = Comms.MAX_PROG_WORDS;
                 msgUpload.MsgType = CmdReadBuffer;
 
                 Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
@@ -469,7 +469,7 @@ namespace ObroVel
 
                     // A block is sent when it is full or when the last word has been added, so the
                     // final block may be short.
-                    if (i != 256 && j != bufferSize - 1)
+                    if (i != Comms.MAX_PROG_WORDS && j != bufferSize - 1)
                         continue;
 
                     msgProg.BfrWordSize = i;
@@ -550,7 +550,7 @@ namespace ObroVel
                 verifyMsg.MsgSign = CmdSignature;
                 verifyMsg.MsgType = CmdReadBuffer;
                 verifyMsg.dwArg1 = (uint)i;
-                verifyMsg.dwArg2 = 256;
+                verifyMsg.dwArg2 = Comms.MAX_PROG_WORDS;
 
                 Comms.SendMessage(pEventSocket, verifyMsg, DeviceEndPoint);
 
@@ -561,7 +561,7 @@ namespace ObroVel
 
                 fileTransferProgress = (i / (float)bufferSize) * 100;
 
-                for (uint j = 0; j < 256 && i < bufferSize; j++, i++)
+                for (uint j = 0; j < Comms.MAX_PROG_WORDS && i < bufferSize; j++, i++)
                 {
                     // Check for upgBfr matches and take flash filler into account.
                     if (upgBuffer[i] != eventMsgBuffer.fwUpgrade.upgBfr[j] && i < bufferSize - 1)
