@@ -427,17 +427,17 @@ namespace ObroVel
                 if (pSocket == null) return;
                 pSocket.EnableBroadcast = true;
 
-                IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterIP), (int)OBROVEL_LISTENING_PORT);
+                IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterIP), OBROVEL_LISTENING_PORT);
                 // The adapter's own address bytes, packed in network byte order into a uint, are
                 // what is sent as dwArg2.
-                uint subnetMask = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
+                uint adapterAddress = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
 
                 Byte[] TxBytes = StructureToByteArray(new Comms.msgGeneric()
                 {
                     MsgSign = Comms.OBROVEL_MSG_SIGN,
-                    MsgType = (uint)Comms.FWUPG_NEW_IP_ADDR,
+                    MsgType = Comms.FWUPG_NEW_IP_ADDR,
                     dwArg1 = 0xFFAACC55,
-                    dwArg2 = subnetMask
+                    dwArg2 = adapterAddress
                 });
                 
                 pSocket.SendTo(TxBytes, TxBytes.Length, SocketFlags.None, BroadcastEP);
@@ -469,7 +469,7 @@ namespace ObroVel
 
             networkDevices.Clear();
 
-            System.Action action1 = () => {
+            System.Action action = () => {
                 List<Socket> sockets = new List<Socket>();
 
                 for (int i = 0; i < adapterList.Length; i++)
@@ -480,7 +480,7 @@ namespace ObroVel
                     {
                         pSocket.EnableBroadcast = true;
 
-                        IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterList[i]), (int)OBROVEL_LISTENING_PORT);
+                        IPEndPoint BroadcastEP = new IPEndPoint(GetBroadcastIP(adapterList[i]), OBROVEL_LISTENING_PORT);
 
                         //Send broadcast msg
                         Byte[] TxBytes = StructureToByteArray(new Comms.msgCmd()
@@ -556,7 +556,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Scanning Available Networks ...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Scanning Available Networks ...");
             // Reset after the dialog closes so later operations are not refused.
             actionProgress = 0.0f;
         }
@@ -583,7 +583,7 @@ namespace ObroVel
 
                 // Send query to expected IP address
                 Byte[] TxBytes = StructureToByteArray(cmdMessage);
-                IPEndPoint DevEP = new IPEndPoint(deviceIP, (int)OBROVEL_LISTENING_PORT);
+                IPEndPoint DevEP = new IPEndPoint(deviceIP, OBROVEL_LISTENING_PORT);
 
                 try
                 {
@@ -669,7 +669,7 @@ namespace ObroVel
 
             var incompatDevices = new List<int>();
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 DeviceProfile currentProfile = null;
 
@@ -811,7 +811,7 @@ namespace ObroVel
                     new Comms.msgGeneric()
                     {
                         MsgSign = Comms.OBROVEL_MSG_SIGN,
-                        MsgType = (uint)(Comms.FWUPG_START | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0)),
+                        MsgType = Comms.FWUPG_START | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0),
                         dwArg1 = BLSign.Length > 0 ? 
                                     Convert.ToUInt32(BLSign.ToString(), 16) : currentProfile.ProgramKey,
                         dwArg2 = (uint)ProgramBuffer.Length / 2,
@@ -834,14 +834,14 @@ namespace ObroVel
                 pSocket = Comms.CreateObroVelSocket(adapterIP, 0);
                 // Broadcast start is not acknowledged, so errCode is forced to 0.
                 if (broadcastProgram){
-                    RemoteEP = new IPEndPoint(broadcastIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    RemoteEP = new IPEndPoint(broadcastIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.EnableBroadcast = true;
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                     errCode = 0;
                 }
                 else
                 {
-                    RemoteEP = new IPEndPoint(devices[0].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    RemoteEP = new IPEndPoint(devices[0].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     retryCount = 3;
                     while (retryCount-- > 0)
                     {
@@ -883,7 +883,7 @@ namespace ObroVel
                     if (wordBufferSize == MAX_PROG_WORDS || j == remainingWordsToProgram - 1)
                     {
                         txMsg.MsgSign = Comms.OBROVEL_MSG_SIGN;
-                        txMsg.MsgType = (uint)(Comms.FWUPG_DATA_CONT | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0));
+                        txMsg.MsgType = Comms.FWUPG_DATA_CONT | (broadcastProgram ? Comms.NO_RESPONSE_MSG : 0);
                         txMsg.BfrWordSize = wordBufferSize;
                         txMsg.MsgCntr = msgCntr++;
                         wordBufferSize = 0;
@@ -932,7 +932,7 @@ namespace ObroVel
                 float.TryParse(firmwareVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fwReading);
 
                 cmdMessage.MsgSign = OBROVEL_MSG_SIGN;
-                cmdMessage.MsgType = (uint)(Comms.FWUPG_DATA_END | (broadcastProgram ? Comms.DELAYED_RESPONSE_MSG : 0));
+                cmdMessage.MsgType = Comms.FWUPG_DATA_END | (broadcastProgram ? Comms.DELAYED_RESPONSE_MSG : 0);
                 // Version "1.23" becomes (1<<8)|23 = 0x117. An unparsable version sends 0.
                 cmdMessage.ErrorCode = (UInt32)(((int)fwReading << 8) | (int)Math.Round(fwReading * 100) % 100);
                 TxMsgBytes = Comms.StructureToByteArray(cmdMessage);
@@ -1014,7 +1014,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Programming devices...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Programming devices...");
             actionProgress = 0.0f;
             // A broadcast run always rescans, since some devices may have been updated even when
             // the run reports an error.
@@ -1087,11 +1087,11 @@ namespace ObroVel
 
             var adapterIP = networkDevices[0].AdapterIP;
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 // The endpoint starts with the adapter address; its address is replaced for each
                 // device before sending.
-                var RemoteEP = new IPEndPoint(adapterIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                var RemoteEP = new IPEndPoint(adapterIP, Comms.OBROVEL_LISTENING_PORT);
                 float estimatedTime = 5000 + 10 * networkDevices.Count;
                 int dummy = 0;
 
@@ -1124,7 +1124,7 @@ namespace ObroVel
                 return actionProgress;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Performing Factory Reset...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Performing Factory Reset...");
 
             // Runs after the dialog returns, when failedDevices has been filled in by the action.
             if (string.IsNullOrEmpty(failedDevices))
@@ -1156,7 +1156,7 @@ namespace ObroVel
             bool fileTransferring = true;
             float currentDownloadCount = 0;
 
-            System.Action action1 =  () =>
+            System.Action action =  () =>
             {
                 foreach (var device in networkDevices)
                 {
@@ -1193,7 +1193,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Downloading Config to Devices...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Downloading Config to Devices...");
 
             if (string.IsNullOrEmpty(downloadFailures))
             {
@@ -1223,7 +1223,7 @@ namespace ObroVel
             bool fileTransferring = true;
 
             TelvoTix_Project project = null;
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 var hwInfo = new Device.HWInfo();
                 
@@ -1282,7 +1282,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Uploading Ladder Program...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Uploading Ladder Program...");
 
             if (errorCode != 0)
             {
@@ -1305,7 +1305,7 @@ namespace ObroVel
             int errorCode = 0;
             bool fileTransferring = true;
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 var hwInfo = new Device.HWInfo();
                 errorCode = Device.s3gConnect(networkDevice.AdapterIP, networkDevice.DeviceIP, 100, ref hwInfo);
@@ -1374,7 +1374,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Uploading Ladder Program...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Uploading Ladder Program...");
 
             if (errorCode != 0)
             {
@@ -1407,7 +1407,7 @@ namespace ObroVel
 
             List<TelvoTix.DebugLocator> logMessages = new List<TelvoTix.DebugLocator>();
 
-            System.Action action1 = () =>
+            System.Action action = () =>
             {
                 Dictionary<uint, List<NetworkDevice>> devices = new Dictionary<uint, List<NetworkDevice>>();
 
@@ -1431,7 +1431,7 @@ namespace ObroVel
 
                 foreach (var pair in devices)
                 {
-                    Dictionary<string, HashSet<NetworkDevice>> list = new Dictionary<string, HashSet<NetworkDevice>>();
+                    Dictionary<string, HashSet<NetworkDevice>> devicesByProgram = new Dictionary<string, HashSet<NetworkDevice>>();
                     foreach (var device in pair.Value)
                     {
                         var xmlDevice = project.GetDevice(device.ID);
@@ -1441,9 +1441,9 @@ namespace ObroVel
                             // With unsyncedOnly, devices set to remote IO are skipped.
                             if (unsyncedOnly && xmlDevice.Config.RemoteIO == true) continue;
 
-                            if (list.ContainsKey(xmlDevice.LadderProgramFileName))
+                            if (devicesByProgram.ContainsKey(xmlDevice.LadderProgramFileName))
                             {
-                                list[xmlDevice.LadderProgramFileName].Add(device);
+                                devicesByProgram[xmlDevice.LadderProgramFileName].Add(device);
                                 totalDownloadCount++;
                             }
                             else
@@ -1460,16 +1460,16 @@ namespace ObroVel
 
                                 // Grouped by the program's own name, which can differ from the
                                 // file name used for the lookup above.
-                                if (!list.ContainsKey(ladderProgram.ProgramName))
-                                    list.Add(ladderProgram.ProgramName, new HashSet<NetworkDevice>());
+                                if (!devicesByProgram.ContainsKey(ladderProgram.ProgramName))
+                                    devicesByProgram.Add(ladderProgram.ProgramName, new HashSet<NetworkDevice>());
 
-                                list[ladderProgram.ProgramName].Add(device);
+                                devicesByProgram[ladderProgram.ProgramName].Add(device);
                                 totalDownloadCount++;
                             }
                         }
                     }
 
-                    foreach (var kvp in list)
+                    foreach (var kvp in devicesByProgram)
                     {
                         var ladderProgram = project.GetLadderProgram(kvp.Key);
                         
@@ -1509,19 +1509,19 @@ namespace ObroVel
                             var hwInfo = new Device.HWInfo();
                             // The flash step acts on the connection opened by s3gConnect, so it
                             // must come after a successful connect and before the disconnect.
-                            int temp = Device.s3gConnect(device.AdapterIP, device.DeviceIP, 100, ref hwInfo);
-                            if(temp == 0)
+                            int errorCode = Device.s3gConnect(device.AdapterIP, device.DeviceIP, 100, ref hwInfo);
+                            if(errorCode == 0)
                             {
-                                temp = Device.s3gProgramFlash();
+                                errorCode = Device.s3gProgramFlash();
                             }
-                            if (temp == 0)
+                            if (errorCode == 0)
                             {
                                 SetDeviceRunMode(device, true);
                             }
                             Device.s3gDisconnect();
-                            if(temp != 0)
+                            if(errorCode != 0)
                             {
-                                logMessages.Add(new TelvoTix.DebugLocator(CompileMsg.ERROR, "Device[" + device.DeviceIP.ToString() + "] download failed. Error code: "+temp));
+                                logMessages.Add(new TelvoTix.DebugLocator(CompileMsg.ERROR, "Device[" + device.DeviceIP.ToString() + "] download failed. Error code: "+errorCode));
                             }
 
                             currentDownloadCount++;
@@ -1544,7 +1544,7 @@ namespace ObroVel
                 return fileTransferring ? actionProgress : -1;
             };
 
-            ProgressDialog.MonitorActionProgress(action1, progressFunction, "Downloading Ladder Programs...");
+            ProgressDialog.MonitorActionProgress(action, progressFunction, "Downloading Ladder Programs...");
 
             if (logMessages.Count == 0)
             {
@@ -1590,7 +1590,7 @@ namespace ObroVel
                 //Send a reset to all devices
                 for (int i = 0; i < devices.Count; i++)
                 {
-                    IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                     Thread.Sleep(1);
                 }
@@ -1606,7 +1606,7 @@ namespace ObroVel
 
                     for (int i = 0; i < devices.Count; i++)
                     {
-                        IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                        IPEndPoint RemoteEP = new IPEndPoint(devices[i].DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                         // Sent on pSocket, not headlessSocket.
                         pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, RemoteEP);
                         Thread.Sleep(1);
@@ -1640,7 +1640,7 @@ namespace ObroVel
 
             msgCmd txCmdMessage = new msgCmd();
             txCmdMessage.MsgSign = OBROVEL_MSG_SIGN;
-            txCmdMessage.MsgType = (uint)(FWUPG_REBOOT | (singleDevice?0: Comms.NO_RESPONSE_MSG));
+            txCmdMessage.MsgType = FWUPG_REBOOT | (singleDevice?0: Comms.NO_RESPONSE_MSG);
             txCmdMessage.ErrorCode = FW_REBOOT_KEY;
             
             Byte[] TxMsgBytes = Comms.StructureToByteArray(txCmdMessage);
@@ -1650,7 +1650,7 @@ namespace ObroVel
             {
                 foreach(var device in devices)
                 {
-                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
                     if (singleDevice)
                     {
@@ -1691,7 +1691,7 @@ namespace ObroVel
 
                 foreach(var device in devices)
                 {
-                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                    IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                     pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
                 }
             
@@ -1722,7 +1722,7 @@ namespace ObroVel
 
             using (Socket pSocket = Comms.CreateObroVelSocket(device.AdapterIP, 0))
             {
-                IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, (int)Comms.OBROVEL_LISTENING_PORT);
+                IPEndPoint remoteEP = new IPEndPoint(device.DeviceIP, Comms.OBROVEL_LISTENING_PORT);
                 pSocket.SendTo(TxMsgBytes, TxMsgBytes.Length, SocketFlags.None, remoteEP);
 
                 // config is replaced only when the device replies; on a NACK (-1) or timeout (-2)
@@ -1778,7 +1778,7 @@ namespace ObroVel
             EndPoint DevAddr = new IPEndPoint(0, 0);
 
             errorCode = 0;
-            int Try = 0;
+            int sleepTimeMS = 0;
             while (true)
             {
                 try
@@ -1807,13 +1807,13 @@ namespace ObroVel
                     Console.WriteLine(e);
                 }
                 // Back-off starts at 0 ms and grows by 2 ms up to 20 ms, so early polls are fast.
-                Thread.Sleep(Try);
+                Thread.Sleep(sleepTimeMS);
                 //Wait this long
-                waitMS -= Try;
+                waitMS -= sleepTimeMS;
                 if (waitMS <= 0) { errorCode = ERROR_NO_RESPONSE; return -2; }//Attempt failed
 
-                if (Try < 20)
-                    Try += 2;
+                if (sleepTimeMS < 20)
+                    sleepTimeMS += 2;
             }
         }
 
@@ -1869,7 +1869,7 @@ namespace ObroVel
 
         static public IPEndPoint GetEndPoint(IPAddress address)
         {
-            return new IPEndPoint(address, (int)OBROVEL_LISTENING_PORT);
+            return new IPEndPoint(address, OBROVEL_LISTENING_PORT);
         }
 
         //	Generate checksum of firmware code before programming into

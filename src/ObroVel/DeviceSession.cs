@@ -30,7 +30,7 @@ namespace ObroVel
         private const uint CmdUploadFWComplete = 0x9099;
         private const uint WriteFlashRange = 0x20161201;
         /// <summary>
-        /// Return codes sit at 10000 and 20000, above the small codes passed back from bytesRead,
+        /// Return codes sit at 10000 and 20000, above the small codes passed back from deviceError,
         /// so callers can tell the sources apart.
         /// </summary>
         private const int DeviceEchoFailure = 10000;
@@ -116,21 +116,21 @@ namespace ObroVel
 
             PollRate = devicePollRate;
 
-            int bytesRead = 0;
+            int deviceError = 0;
             int deviceResponse = 0;
 
             Comms.msgCmd msg = new Comms.msgCmd();
             msg.MsgSign = CmdSignature;
-            msg.MsgType = 0x9091;
+            msg.MsgType = Comms.FWUPG_IPFW_INFO;
 
             Comms.SendMessage(pEventSocket, msg, DeviceEndPoint);
-            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, 0x9091, 2000, out bytesRead);
+            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, Comms.FWUPG_IPFW_INFO, 2000, out deviceError);
             // handle device response
             if (deviceResponse < 0)
             {
-                // A negative response leaves the error code in bytesRead; -2 means no echo, which
+                // A negative response leaves the error code in deviceError; -2 means no echo, which
                 // is reported as DeviceEchoFailure.
-                errorCode = bytesRead;
+                errorCode = deviceError;
 
                 if (deviceResponse == -2)
                     errorCode = DeviceEchoFailure;
@@ -160,7 +160,7 @@ namespace ObroVel
                 return DeviceEchoFailure;
 
             int deviceResponse = 0;
-            int fileNameIndex = 0;
+            int markerIndex = 0;
             int compSize = 0;
 
             // STEP 1: Download uploadable xml content.
@@ -174,14 +174,14 @@ namespace ObroVel
 
             // Receive buffer for the raw image; every block is bounds-checked against its length
             // before it is copied.
-            byte[] compFileBuffer = new byte[131122];
+            byte[] compFileBuffer = new byte[Comms.PROG_BFR_SZ];
 
             fileTransferProgress = 0;
             do
             {
                 // Offset and length are counted in 16-bit words: 256 words per request, 512 bytes.
                 msgUpload.dwArg1 = (uint)offset;
-                msgUpload.dwArg2 = 256;
+                msgUpload.dwArg2 = Comms.MAX_PROG_WORDS;
                 msgUpload.MsgType = CmdReadBuffer;
 
                 Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
@@ -215,56 +215,56 @@ namespace ObroVel
 
                 // Stops early once the end marker has arrived; the whole buffer is searched again
                 // after every block.
-                fileNameIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("\0@Cr0EnD");
+                markerIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("\0@Cr0EnD");
 
-            } while (fileNameIndex == -1 && offset * 2 < fileSize);
-            // Turns the word offset into bytes; when the marker was not found fileNameIndex is -1,
+            } while (markerIndex == -1 && offset * 2 < fileSize);
+            // Turns the word offset into bytes; when the marker was not found markerIndex is -1,
             // giving offset*2-2.
             offset *= 2;
-            offset += fileNameIndex - 1;
+            offset += markerIndex - 1;
 
             fileTransferProgress = -1;
 
             if (offset > 0)
             {
-                fileNameIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("Z1pSt@Rt");
+                markerIndex = Encoding.ASCII.GetString(compFileBuffer).IndexOf("Z1pSt@Rt");
 
-                if (fileNameIndex == -1)
+                if (markerIndex == -1)
                 {
                     offset = -1;
                 }
                 else
                 {
                     // Z1p Start
-                    fileNameIndex += 8;
+                    markerIndex += 8;
 
                     // Layout after the start marker: a 4-byte size that includes a 4-byte CRC32,
                     // then 2 checksum bytes, then the compressed data.
-                    if (fileNameIndex + sizeof(int) > compFileBuffer.Length)
+                    if (markerIndex + sizeof(int) > compFileBuffer.Length)
                     {
                         compSize = -1;
                     }
                     else
                     {
-                        compSize = BitConverter.ToInt32(compFileBuffer, fileNameIndex);
+                        compSize = BitConverter.ToInt32(compFileBuffer, markerIndex);
                         compSize -= sizeof(int); //remove crc32 from compressed size
                     }
-                    fileNameIndex += 4;
+                    markerIndex += 4;
 
                     // skip checksum
-                    fileNameIndex += 2;
+                    markerIndex += 2;
 
                     // Protection against overflow
-                    if (compSize < 0 || (long)compSize + fileNameIndex >= compFileBuffer.Length)
+                    if (compSize < 0 || (long)compSize + markerIndex >= compFileBuffer.Length)
                     {
                         offset = -1;
                     }
                     else
                     {
-                        byte[] tmpArray = new byte[compSize];
-                        Array.Copy(compFileBuffer, fileNameIndex, tmpArray, 0, compSize);
+                        byte[] compressedData = new byte[compSize];
+                        Array.Copy(compFileBuffer, markerIndex, compressedData, 0, compSize);
 
-                        var xmlFile = Comms.Decompress(tmpArray);
+                        var xmlFile = Comms.Decompress(compressedData);
 
                         Array.Copy(xmlFile, 0, xmlFileBuffer, 0, xmlFile.Length);
                     }
@@ -442,14 +442,14 @@ namespace ObroVel
             Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
 
             int deviceResponse = 0;
-            int bytesRead = 0;
+            int deviceError = 0;
 
-            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFirmware, 1000, out bytesRead);
+            deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFirmware, 1000, out deviceError);
 
             if (deviceResponse < 0) // Error from GetResponse indicates that the handshake timed out.
             {
                 if (deviceResponse == -1)
-                    return bytesRead; // Return error code (cast to int).
+                    return deviceError; // Return error code (cast to int).
                 else
                     return DeviceEchoFailure;
             }
@@ -469,7 +469,7 @@ namespace ObroVel
 
                     // A block is sent when it is full or when the last word has been added, so the
                     // final block may be short.
-                    if (i != 256 && j != bufferSize - 1)
+                    if (i != Comms.MAX_PROG_WORDS && j != bufferSize - 1)
                         continue;
 
                     msgProg.BfrWordSize = i;
@@ -491,7 +491,7 @@ namespace ObroVel
                         Thread.Sleep(10);
                     }
 
-                    deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWBlock, 2000, out bytesRead);
+                    deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWBlock, 2000, out deviceError);
 
                     if (deviceResponse < 0)
                         break;
@@ -511,13 +511,13 @@ namespace ObroVel
                 msgUpload.dwArg1 = pProgram.xmlOffset;
 
                 Comms.SendMessage(pEventSocket, msgUpload, DeviceEndPoint);
-                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWComplete, 2000, out bytesRead);
+                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdUploadFWComplete, 2000, out deviceError);
             }
 
             if (deviceResponse < 0)
             {
                 if (deviceResponse == -1)
-                    return bytesRead; // Return error code (cast to int).
+                    return deviceError; // Return error code (cast to int).
                 return DeviceEchoFailure;
             }
 
@@ -539,7 +539,7 @@ namespace ObroVel
             // Rounds an odd byte count up to cover the final halfword.
             int bufferSize = (int)Math.Ceiling(pProgram.size / 2.0f);
             var upgBuffer = Comms.ByteArrayToWordArray(pProgram.buffer); // Create buffer for verification.
-            int bytesRead = 0;
+            int deviceError = 0;
             int deviceResponse = 0;
             int i = 0;
             fileTransferProgress = 0.0f;
@@ -550,18 +550,18 @@ namespace ObroVel
                 verifyMsg.MsgSign = CmdSignature;
                 verifyMsg.MsgType = CmdReadBuffer;
                 verifyMsg.dwArg1 = (uint)i;
-                verifyMsg.dwArg2 = 256;
+                verifyMsg.dwArg2 = Comms.MAX_PROG_WORDS;
 
                 Comms.SendMessage(pEventSocket, verifyMsg, DeviceEndPoint);
 
-                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdReadBuffer, 2000, out bytesRead);
+                deviceResponse = Comms.GetResponse<Comms.ObroVelMsg>(pEventSocket, ref eventMsgBuffer, CmdReadBuffer, 2000, out deviceError);
 
                 if (deviceResponse < 0)
                     break;
 
                 fileTransferProgress = (i / (float)bufferSize) * 100;
 
-                for (uint j = 0; j < 256 && i < bufferSize; j++, i++)
+                for (uint j = 0; j < Comms.MAX_PROG_WORDS && i < bufferSize; j++, i++)
                 {
                     // Check for upgBfr matches and take flash filler into account.
                     if (upgBuffer[i] != eventMsgBuffer.fwUpgrade.upgBfr[j] && i < bufferSize - 1)

@@ -118,9 +118,9 @@ namespace ObroVel
 			public uint dateTime;
 			public uint key;
 			public uint xmlOffset;
-			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 131122)]
+			[MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)Comms.PROG_BFR_SZ)]
 			public byte[] buffer;
-			public static FirmwareProgram Empty { get { return new FirmwareProgram { buffer = new byte[131122] }; }}
+			public static FirmwareProgram Empty { get { return new FirmwareProgram { buffer = new byte[Comms.PROG_BFR_SZ] }; }}
 		}
 		
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -397,20 +397,20 @@ namespace ObroVel
 			}
 		}
 		#endregion
-		public static int GetConfiguration (IPAddress adapterIP, uint deviceIP, out Config config, bool displayErrors = true) {
+		public static int GetConfiguration (IPAddress adapterIP, uint deviceID, out Config config, bool displayErrors = true) {
 			config = new Config();
 			uint adapterNetworkIP = BitConverter.ToUInt32(IPAddress.Parse(adapterIP.ToString()).GetAddressBytes(), 0);
 			NetworkDevice device;
-			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceID, out device))
 				return S3G_ERROR_DOWNLOAD;
 			int errorCode = s3gGetDeviceConfig(adapterIP, device.DeviceIP, ref config);
 			if (displayErrors && errorCode != 0)
 				IDE.NotifyUser(NotifyType.ERROR_MISC, string.Format("Failed to retrieve device configuration.\n\nDeviceIP: " + device.DeviceIP + "\nNetwork Adapter: " + adapterIP + "\nError Code: {0:x}", errorCode));
 			return errorCode;
 		}
-		public static bool SetConfiguration (IPAddress adapterIP, uint deviceIP, Config config) {
+		public static bool SetConfiguration (IPAddress adapterIP, uint deviceID, Config config) {
 			NetworkDevice device;
-			if (!_3GComms.networkDevices.TryGetValue((byte)deviceIP, out device))
+			if (!_3GComms.networkDevices.TryGetValue((byte)deviceID, out device))
 			{
 				string msg = string.Format("Could not configure ObroVel Device.\n\nError:{0:x}", 43770);
 				IDE.NotifyUser(NotifyType.ERROR_MISC, msg);
@@ -494,7 +494,7 @@ namespace ObroVel
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nLadder Checksum Mismatch");
 				else if (errorCode == S3G_ERROR_NONE)
 					IDE.NotifyUser(NotifyType.INFO_MISC, new Exception("Ladder Download Success.\nFilename: " + Path.GetFileName(project.FilePath) + "\nChecksum: " + string.Format("{0:x}", ladderProgram.Checksum).ToUpper()));
-				else if (errorCode == 200)
+				else if (errorCode == Comms.ERROR_NO_ARM_ENABLE)
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nDevice missing activation: Arm Enable");
 				else
 					IDE.NotifyUser(NotifyType.ERROR_MISC, "Ladder Download Error.\n\nError Code: " + errorCode);
@@ -565,11 +565,11 @@ namespace ObroVel
 		
 		private static int FormatDownloadBuffer (ref FirmwareProgram program, string sourceCode) {
 			
-			if (program.size == 0 || program.size >= 131122)
+			if (program.size == 0 || program.size >= Comms.PROG_BFR_SZ)
 				return S3G_ERROR_PROGRAM_LOAD;
 
 			// Padding - alignment
-			for (uint i = program.size; i < 131122; ++i)
+			for (uint i = program.size; i < Comms.PROG_BFR_SZ; ++i)
 				program.buffer[i] = (byte)0;
 			program.buffer[program.size++] = 0xFF;
 			if ((program.size&1) != 0)
@@ -588,9 +588,9 @@ namespace ObroVel
 
 			uint s1 = 1;
 			uint s2 = 0;
-			foreach(char compressedChar in sourceCode)
+			foreach(char sourceChar in sourceCode)
 			{
-				s1 = (s1 + compressedChar) % 65521;
+				s1 = (s1 + sourceChar) % 65521;
 				s2 = (s2 + s1) % 65521;
 			}
 			
@@ -638,9 +638,9 @@ namespace ObroVel
 				if (socket == null)
 					return S3G_ERROR_DEVICE_OFFLINE;
 				Comms.msgCmd request = new Comms.msgCmd();
-				request.MsgSign = 0xAA4321BB;
+				request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				request.MsgType = (uint)(run ? Comms.MSGTYPE.FWUPG_LADDER_RUN : Comms.MSGTYPE.FWUPG_LADDER_STOP);
-				Comms.SendMessage(socket, request, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage(socket, request, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 			}
 			return S3G_ERROR_NONE;
 		}
@@ -724,11 +724,11 @@ namespace ObroVel
 				Comms.msgCmd request = new Comms.msgCmd();
 				Comms.msgDeviceInfo response = new Comms.msgDeviceInfo();
 				deviceSpecs = HWInfo.Default;
-				request.MsgSign = 0xAA4321BB;
+				request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				request.MsgType = (uint)Comms.MSGTYPE.GET_HARDWARE_INFO;
 				request.ErrorCode = 0;
 
-				Comms.SendMessage (socket, request, new IPEndPoint (deviceIP, 21630));
+				Comms.SendMessage (socket, request, new IPEndPoint (deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount = Comms.GetResponse(socket, ref response, (uint)Comms.MSGTYPE.GET_HARDWARE_INFO, 1000, out errorCode);
 				if (packetCount < 0)
 				{
@@ -748,7 +748,7 @@ namespace ObroVel
 			{
 				using (Socket socket = Comms.CreateObroVelSocket(pCurrentSession.AdapterIP, 0)){
 					Comms.msgCmd request = new Comms.msgCmd();
-					request.MsgSign = 0xAA4321BB;
+					request.MsgSign = Comms.OBROVEL_MSG_SIGN;
 					request.MsgType = (uint)Comms.MSGTYPE.FWUPG_RUNTIME_CLEAR;
 					request.ErrorCode = 0x57399375;
 					
@@ -764,11 +764,11 @@ namespace ObroVel
 			{
 				Comms.msgGenericEx response = new Comms.msgGenericEx();
 				
-				response.MsgSign = 0xAA4321BB;
+				response.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				response.MsgType = (uint)Comms.MSGTYPE.FWUPG_DEVICE_CONFIG;
 				int packetCount = 0;
 				int errorCode = 0;
-				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount = Comms.GetResponse (socket, ref response, (uint)Comms.MSGTYPE.FWUPG_DEVICE_CONFIG, 1000, out errorCode);
 				if (packetCount == -2)
 					return S3G_ERROR_DEVICE_OFFLINE;
@@ -802,11 +802,11 @@ namespace ObroVel
 		}
 
 		public static int s3gSetDeviceConfig (IPAddress networkAdapter, IPAddress deviceIP, Config deviceConfig) {
-			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, 21630)) {
+			using (Socket socket = Comms.CreateObroVelSocket (networkAdapter, Comms.OBROVEL_LISTENING_PORT)) {
 				byte deviceIpAddr = (byte)((deviceConfig.NetworkIP >> 24) & 0xFF);
 				deviceConfig.NetworkIP = (uint)(((deviceConfig.NetworkIP & 0xffffff) | (deviceIpAddr << 24)) & 0xFFFFFFFF);
 				Comms.msgGenericEx response = new Comms.msgGenericEx();
-				response.MsgSign = 0xAA4321BB;
+				response.MsgSign = Comms.OBROVEL_MSG_SIGN;
 				response.MsgType = (uint)Comms.MSGTYPE.FWUPG_SET_DEVICE_CONFIG;
 				response.iArg[0] |= deviceConfig.UpstreamID;
 				response.iArg[0] |= (uint)deviceConfig.DownstreamID << 8;
@@ -821,7 +821,7 @@ namespace ObroVel
 				response.iArg[5] = deviceConfig.ModeParameters;
 				int packetCount = 0;
 				int errorCode = 0;
-				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, 21630));
+				Comms.SendMessage (socket, response, new IPEndPoint(deviceIP, Comms.OBROVEL_LISTENING_PORT));
 				packetCount =Comms.GetResponse (socket, ref response, (uint)Comms.MSGTYPE.FWUPG_SET_DEVICE_CONFIG, 1000, out errorCode);
 				if (packetCount == -2)
 					return S3G_ERROR_DEVICE_OFFLINE;
